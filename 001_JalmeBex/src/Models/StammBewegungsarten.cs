@@ -1,0 +1,11 @@
+namespace JalmeBex.Models
+{
+    /// <summary>
+    /// Nr is a separate number from the database key Id.
+    /// </summary>
+    public class StammBewegungsarten : FelderInAllenTabellen
+    {
+        public int Nr { get; set; }
+        public string Bezeichnung { get; set; } = string.Empty;
+    }
+}
