@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using JalmeBex.Klassen;
 using JalmeBex.Daten;
 using JalmeBex.Models;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using System.Threading.Tasks;
 using JalmeBex.Services;
 using JalmeBex.Funk;

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 
 using JalmeBex.Models;
 using JalmeBex.Klassen;
-using JalmeBex.Darstellung;
 using System.Globalization;
 
 

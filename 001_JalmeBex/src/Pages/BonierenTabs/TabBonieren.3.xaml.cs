@@ -4,7 +4,10 @@ using Xamarin.Forms.Xaml;
 
 namespace JalmeBex.Pages.BonierenTabs {
 	public partial class TabBonieren : ContentPage {
-		private sealed partial class ct {
+		private sealed partial class ArtikelDataTemplate {
+		internal object[] parentValues;
+		internal TabBonieren root;
+
 			/// <summary>
 			/// Builds one order-list row; called once per cell, so every row gets its own view tree
 			/// and its own tap recognizers.

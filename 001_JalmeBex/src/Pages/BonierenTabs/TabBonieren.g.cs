@@ -10,6 +10,32 @@ namespace JalmeBex.Pages.BonierenTabs
 {
     public partial class TabBonieren : global::Xamarin.Forms.ContentPage
     {
+        private global::Xamarin.Forms.ColumnDefinition QuerFormat;
+        private global::Xamarin.Forms.Grid GridSchnellTasten;
+        private global::Xamarin.Forms.Image imgSelbevik;
+        private global::Xamarin.Forms.Label labHeader;
+        private global::Xamarin.Forms.BoxView SchnellTastenHeader;
+        private global::Xamarin.Forms.Grid GridSeite;
+        private global::Xamarin.Forms.RowDefinition ReiheTastenImmerOffen;
+        private global::Xamarin.Forms.RowDefinition ReiheTasten;
+        private global::Xamarin.Forms.ColumnDefinition TastenBoniere;
+        private global::Xamarin.Forms.ScrollView ScrollHauptTastenImmerSichtbar;
+        private global::Xamarin.Forms.Grid GridHauptTastenImmerSichtbar;
+        private global::Xamarin.Forms.BoxView DummyTastenHeight;
+        private global::Xamarin.Forms.ScrollView ScrollTasten;
+        private global::Xamarin.Forms.Grid GridTasten;
+        private global::Xamarin.Forms.ScrollView ScrollHauptTasten;
+        private global::Xamarin.Forms.Grid GridHauptTasten;
+        private global::Xamarin.Forms.RowDefinition GridHauptTastenReihe0;
+        private global::Xamarin.Forms.RowDefinition GridHauptTastenReihe1;
+        private global::Xamarin.Forms.RowDefinition GridHauptTastenReihe2;
+        private global::Xamarin.Forms.RowDefinition GridHauptTastenReihe3;
+        private global::Xamarin.Forms.Frame Warung;
+        private global::Xamarin.Forms.Frame frmInfo;
+        private global::Xamarin.Forms.Label WerWoLabel;
+        private global::Xamarin.Forms.ListView ListArtikel;
+        private global::Xamarin.Forms.Button TastenCloseButton;
+        private global::Xamarin.Forms.Button BonierenButton;
 
         private void InitializeComponent()
         {
@@ -540,6 +566,37 @@ namespace JalmeBex.Pages.BonierenTabs
             this.SetValue(global::Xamarin.Forms.ContentPage.ContentProperty, __valueRootGrid);
             global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__valueRootGrid, new global::System.Uri("Pages\\BonierenTabs\\TabBonieren.xaml", global::System.UriKind.Relative), 28, 10);
             global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__valueContentPage, new global::System.Uri("Pages\\BonierenTabs\\TabBonieren.xaml", global::System.UriKind.Relative), 2, 2);
+        }
+
+        private void __InitComponentRuntime()
+        {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(TabBonieren));
+            QuerFormat = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ColumnDefinition>(this, "QuerFormat");
+            GridSchnellTasten = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Grid>(this, "GridSchnellTasten");
+            imgSelbevik = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Image>(this, "imgSelbevik");
+            labHeader = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "labHeader");
+            SchnellTastenHeader = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.BoxView>(this, "SchnellTastenHeader");
+            GridSeite = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Grid>(this, "GridSeite");
+            ReiheTastenImmerOffen = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.RowDefinition>(this, "ReiheTastenImmerOffen");
+            ReiheTasten = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.RowDefinition>(this, "ReiheTasten");
+            TastenBoniere = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ColumnDefinition>(this, "TastenBoniere");
+            ScrollHauptTastenImmerSichtbar = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ScrollView>(this, "ScrollHauptTastenImmerSichtbar");
+            GridHauptTastenImmerSichtbar = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Grid>(this, "GridHauptTastenImmerSichtbar");
+            DummyTastenHeight = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.BoxView>(this, "DummyTastenHeight");
+            ScrollTasten = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ScrollView>(this, "ScrollTasten");
+            GridTasten = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Grid>(this, "GridTasten");
+            ScrollHauptTasten = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ScrollView>(this, "ScrollHauptTasten");
+            GridHauptTasten = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Grid>(this, "GridHauptTasten");
+            GridHauptTastenReihe0 = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.RowDefinition>(this, "GridHauptTastenReihe0");
+            GridHauptTastenReihe1 = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.RowDefinition>(this, "GridHauptTastenReihe1");
+            GridHauptTastenReihe2 = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.RowDefinition>(this, "GridHauptTastenReihe2");
+            GridHauptTastenReihe3 = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.RowDefinition>(this, "GridHauptTastenReihe3");
+            Warung = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "Warung");
+            frmInfo = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "frmInfo");
+            WerWoLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "WerWoLabel");
+            ListArtikel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "ListArtikel");
+            TastenCloseButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "TastenCloseButton");
+            BonierenButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "BonierenButton");
         }
 
         private object FindStaticResource(string key)

@@ -6,7 +6,6 @@ using JalmeBex.Daten;
 using JalmeBex.Models;
 using JalmeBex.Services;
 
-using Global;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using JalmeBex.Daten;
+using JalmeBex.Models;
+using JalmeBex.Pages;
+using JalmeBex.Services;
+
+namespace JalmeBex
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MainPage : ContentPage
+    {
+        public MainPage()
+        {
+            InitializeComponent();
+
+            // Öffnet die Datenbank; alle statischen Zugriffe brauchen die Verbindung.
+            new SelbevikDatabase();
+
+            // Ohne Bediener (erster Start oder abgebrochene Übertragung) den Abmelde-Bediener
+            // anlegen, damit die Funk-Einstellungen erreichbar sind.
+            if (!SelbevikDatabase.GetStammKellnerAlle().Any())
+            {
+                StammKellner TestKellner = new StammKellner();
+                TestKellner.AnzeigeName = "";
+                TestKellner.Name = "abmelden ...";
+                TestKellner.Nummer = -1;
+                TestKellner.Stammdaten = true;
+                TestKellner.StammdatenFunk = true;
+                TestKellner.StammdatenGeraet = false;
+                TestKellner.Bonieren = false;
+                TestKellner.JalmeBexBeenden = false;
+                SelbevikDatabase.SetStammKellner(TestKellner);
+            }
+            Global.GlobKellnerAngemeldet = SelbevikDatabase.GetStammKellner(-1) ?? Global.GlobKellnerAngemeldet;
+
+            labVersion.Text = Definitionen.VersionVersionAktuellTxt;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // Die Knöpfe folgen den Rechten des angemeldeten Bedieners.
+            BindingContext = null;
+            BindingContext = Global.GlobKellnerAngemeldet;
+        }
+
+        private async void BtnAnmelden_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new BedienerAnmeldung());
+        }
+
+        private async void BtnBonieren_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new Bonieren());
+        }
+
+        private async void BtnStammdaten_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new StammDaten());
+        }
+
+        private void BtnBeenden_Clicked(object sender, EventArgs e)
+        {
+            DependencyService.Get<IHarwareDevice>().ShutDownApp();
+        }
+    }
+}
