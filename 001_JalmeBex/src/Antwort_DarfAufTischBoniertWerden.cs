@@ -1,7 +1,13 @@
-// SKELETON: compiles only; to be replaced by the real implementation.
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Threading.Tasks;
-using JalmeBex.Models;
-
-namespace JalmeBex { public class Antwort_DarfAufTischBoniertWerden { public bool Erlaubt {get;set;} public bool NachfrageErforderlich {get;set;} public string AntwortText {get;set;} } }
+namespace JalmeBex
+{
+    /// <summary>
+    /// Antwort von Global.DarfAufTischBoniertWerden: Erlaubt mit NachfrageErforderlich heißt vorher
+    /// nachfragen, AntwortText ist die Meldung für den Bediener.
+    /// </summary>
+    public class Antwort_DarfAufTischBoniertWerden
+    {
+        public bool Erlaubt { get; set; }
+        public bool NachfrageErforderlich { get; set; }
+        public string AntwortText { get; set; } = string.Empty;
+    }
+}
