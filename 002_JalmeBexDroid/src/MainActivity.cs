@@ -26,7 +26,7 @@ namespace JalmeBex.Droid
             {
                 try
                 {
-                    var r = new Rect();
+                    var r = new Android.Graphics.Rect();
                     int heightDiff = MainActivity.screenheight - r.Bottom;
 
                     // The flags are reapplied only when heightDiff is at most 15% of screenheight;

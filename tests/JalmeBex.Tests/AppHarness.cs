@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using AndroidHost;
+using JalmeBex;
+using JalmeBex.Daten;
+using JalmeBex.Models;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace JalmeBex.Tests
+{
+    /// <summary>
+    /// Starts the app from MainActivity on the stand-in device, each time as on a new device: its
+    /// own data folder, and the app's static state as a new process would have it.
+    /// </summary>
+    public static class AppHarness
+    {
+        public static HostDevice Start(Action<string> beforeStart = null)
+        {
+            string ordner = Path.Combine(Path.GetTempPath(), "jalmebex-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(ordner);
+            ResetStatics();
+            if (beforeStart != null)
+            {
+                Environment.SetEnvironmentVariable("HOME", ordner);
+                new SelbevikDatabase();
+                beforeStart(ordner);
+            }
+            return HostDevice.Start(ordner);
+        }
+
+        /// <summary>Stores waiters in the device's local store (before the app starts).</summary>
+        public static void StoreWaiters(params StammKellner[] kellner)
+        {
+            foreach (var k in kellner)
+                SelbevikDatabase.SetStammKellner(k);
+        }
+
+        /// <summary>Polls the screen until it shows the text, or returns the last screen.</summary>
+        public static string WaitFor(this HostDevice device, string text, int seconds = 10)
+        {
+            var ende = DateTime.Now.AddSeconds(seconds);
+            string schirm = device.Run("show");
+            while (!schirm.Contains(text) && DateTime.Now < ende)
+            {
+                Thread.Sleep(100);
+                schirm = device.Run("show");
+            }
+            return schirm;
+        }
+
+        static void ResetStatics()
+        {
+            SelbevikDatabase.Connection?.Close();
+            SelbevikDatabase.Connection = null;
+            SetStatic(typeof(SelbevikDatabase), "ConnectionAsync", null);
+            Global.GlobKellnerAngemeldet = new StammKellner();
+            SetStatic(typeof(Global), "_GlobalerRechnungsDrucker", null);
+            SetStatic(typeof(Global), "_GlobalerStandardRaum", null);
+            Definitionen.GesperrteArtikel.Clear();
+        }
+
+        public static void SetStatic(Type typ, string name, object wert)
+        {
+            const BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+            var feld = typ.GetField(name, flags);
+            if (feld != null) feld.SetValue(null, wert);
+            else typ.GetProperty(name, flags).SetValue(null, wert);
+        }
+    }
+}
