@@ -61,10 +61,16 @@ namespace JalmeBex
             // Jede Sekunde: Farbe prüfen und, wenn fällig und nicht gestoppt, lesen
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
-                FarbeSetzen();
-                if (!AlleTimerStop)
+                try
                 {
-                    _ = ImHintergrundLesen();
+                    FarbeSetzen();
+                    if (!AlleTimerStop)
+                    {
+                        _ = ImHintergrundLesen();
+                    }
+                }
+                catch (Exception)
+                {
                 }
                 return true;
             });

@@ -1,0 +1,206 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using AndroidHost;
+using JalmeBex.Daten;
+using JalmeBex.Pages.BonierenTabs;
+using Kasse;
+using Xamarin.Forms;
+using Xunit;
+
+namespace JalmeBex.Tests
+{
+    /// <summary>Open places (Offen tab), choosing a place, the floor plan and the Tools tab.</summary>
+    public class PlacesTests
+    {
+        KasseServer kasse = KasseServer.Start();
+
+        /// <summary>Device with the till's master data, the waiter logged in, on the Bonieren page.</summary>
+        HostDevice Bonieren(string kellner, string passwort)
+        {
+            var geraet = AppHarness.Start();
+            var server = SelbevikDatabase.GetStammDatenServer();
+            server.IP = "127.0.0.1";
+            server.Port = kasse.Port.ToString();
+            SelbevikDatabase.SetStammDatenServer(server);
+            kasse.SeriennummerEintragen(SelbevikDatabase.GetSN_Geraet());
+            geraet.Run("tap Stammdaten");
+            geraet.Run("tap Stammdaten übertragen ...");
+            geraet.WaitFor("[OK]", 30);
+            geraet.Run("tap OK");
+            geraet.Run("back");
+            Anmelden(geraet, kellner, passwort);
+            return geraet;
+        }
+
+        static void Anmelden(HostDevice geraet, string kellner, string passwort)
+        {
+            geraet.Run("tap Bediener anmelden");
+            geraet.Run("pick PickerBediener " + kellner);
+            geraet.Run("type PasswortEntry " + passwort);
+            geraet.Run("tap OK");
+            geraet.Run("tap Bonieren");
+            geraet.WaitFor("]\n[+]");
+        }
+
+        /// <summary>Runs the command and waits until the screen shows the text (page changes run async).</summary>
+        static string Bis(HostDevice geraet, string befehl, string text)
+        {
+            geraet.Run(befehl);
+            return geraet.WaitFor(text);
+        }
+
+        /// <summary>Another device books one article on a place of the till (Wo 1 table, 2 room, 3 guest).</summary>
+        void Buchen(int bediener, double tisch, int wo, int menge = 1)
+        {
+            Anfrage($"V2_BonierArtikel;0;ZWEI;3;Bier 0,5l;;4,20;False;1;1;0;1;{bediener};{tisch};0;{wo};{menge};0;0;1;1;0;0;0;0;0;0;0;0;");
+            Anfrage("V2_BoniereArtikel2;0;ZWEI;");
+        }
+
+        void Anfrage(string text)
+        {
+            using var client = new TcpClient("127.0.0.1", kasse.Port);
+            var stream = client.GetStream();
+            stream.Write(Encoding.UTF8.GetBytes(text + "\r\n"));
+            Assert.Contains("\u0006", new StreamReader(stream).ReadLine());
+        }
+
+        [Fact]
+        public void OffenTabListsReloadsReadsInBackgroundWarnsAndOpensAPlace()
+        {
+            Buchen(4, 5, 1, 2);
+            Buchen(2, 101, 2);
+            Buchen(2, 1, 3);
+            var geraet = Bonieren("Chef", "1234");
+            Assert.Contains("[0] Tisch 5 |  (5) | 8,40 € | [Rechnung]", Bis(geraet, "tap Tische", "Tisch 5"));
+            Assert.Contains("[0] Zimmer 101 |  (101) | 4,20 €", geraet.Run("tap Zimmer"));
+            Assert.Contains("[0] Familie Huber |  (1) | 4,20 €", geraet.Run("tap Gäste"));
+            geraet.Run("tap Tische");
+
+            // neu laden, then the background reading (every 15 s by default)
+            Buchen(1, 11, 1);
+            Assert.Contains("Kamin |  (11)", Bis(geraet, "tap neu laden", "Kamin"));
+            Buchen(1, 12, 1);
+            Assert.Contains("Stammtisch |  (12)", geraet.WaitFor("Stammtisch", 20));
+
+            // warning colours: the till is gone and the last read lies back (orange after 1,5, red after 2 minutes)
+            var offen = typeof(TabOffen).GetField("MeinBinding", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var letzte = offen.GetType().GetField("LetzteUebertragung", BindingFlags.Instance | BindingFlags.NonPublic);
+            Color Farbe() { Thread.Sleep(1500); return ((VM_BonierenOffen)offen).HintergrundFarbeTischliste; }
+            Assert.Equal(Color.White, Farbe());
+            kasse.Stop();
+            letzte.SetValue(offen, DateTime.Now.AddSeconds(-100));
+            Assert.Equal(Color.FromHex("#FBC51D"), Farbe());
+            letzte.SetValue(offen, DateTime.Now.AddSeconds(-130));
+            Assert.Equal(Color.FromHex("#EC6B58"), Farbe());
+            kasse.Neustart();
+            Bis(geraet, "tap neu laden", "Stammtisch");
+            Assert.Equal(Color.White, Farbe());
+
+            // "+": a number below 1 is refused, a typed number becomes the place to order on
+            Assert.StartsWith("== Tische", geraet.Run("tap +"));
+            geraet.Run("type Suche 0");
+            Assert.StartsWith("== Tische", geraet.Run("tap OK"));
+            Assert.Contains("[0] Stammtisch |  (12)\n[neu laden]", geraet.Run("type Suche 12"));
+            Assert.Contains("*Bonieren*", Bis(geraet, "tap OK", "Stammtisch (12)"));
+
+            // a room from the list: search filters it, "neu laden" reloads the rooms from the till
+            Bis(geraet, "tab Offen", "]\n[+]");
+            geraet.Run("tap Zimmer");
+            SelbevikDatabase.DeleteAll("StammZimmer");
+            Assert.Contains("Liste TGZListView:\n[neu laden]", geraet.Run("tap +"));
+            geraet.Run("type Suche suite");
+            Assert.Contains("Liste TGZListView:\n  [0] Suite 201 |  (201)\n[neu laden]", Bis(geraet, "tap neu laden", "Suite 201"));
+            Assert.Contains("*Bonieren*", Bis(geraet, "row TGZListView 0", "*Bonieren*"));
+        }
+
+        [Fact]
+        public void TableRulesRefuseByRevierzwangAndRangesAndAskBeforeTakingOver()
+        {
+            Buchen(4, 5, 1);
+            var geraet = Bonieren("Chef", "1234");
+
+            // the till's V2_Stammdaten: no Revierzwang, ask before taking over
+            geraet.Run("tap Tische");
+            geraet.Run("tap +");
+            geraet.Run("type Suche 5");
+            Assert.Contains("!! Tischanmeldung: Der Tisch 5 wird bereits von Bediener 4 benutzt!", Bis(geraet, "tap OK", "!!"));
+            Assert.Contains("*Offen*", geraet.Run("answer nein"));
+
+            var stamm = SelbevikDatabase.GetStammDaten();
+            stamm.RevierZwag = true;
+            SelbevikDatabase.SetStammDaten(stamm);
+            Assert.Contains("!! Tischanmeldung: Revierzwang [OK]", Bis(geraet, "row OffenListView 0", "!!"));
+            Assert.Contains("*Offen*", geraet.Run("answer OK"));
+
+            // Bernd serves tables 1..20 only
+            geraet.Run("tab Tools");
+            geraet.Run("tap Hauptmenü");
+            Anmelden(geraet, "Bernd", "22");
+            geraet.Run("tap +");
+            geraet.Run("type Suche 21");
+            Assert.Contains("!! Tischanmeldung: Reviergrenzen [OK]", Bis(geraet, "tap OK", "!!"));
+        }
+
+        [Fact]
+        public void FloorPlanShowsPlacesSwitchesRoomsOrdersAndOpensTheBill()
+        {
+            Buchen(4, 21, 1);
+            Buchen(3, 3, 1);
+            Buchen(2, 101, 2);
+            var geraet = Bonieren("Bernd", "22");
+            Assert.Contains("Picker PickerBewegungsart: >normale Bonierung<\n", geraet.Run("tab Tools"));
+            geraet.Run("pick PickerStandardraum Gastraum");
+            var schirm = Bis(geraet, "tab Offen", "[Tischplan schließen]");
+            Assert.Contains("Tisch 1\nTisch 2\nTisch 3\n 4,20 €\nFenster\nFamilie Huber\nZimmer 101\nAnna\nzur Terrasse\n[Rechnung]\n[Tischplan schließen]", schirm);
+
+            // Terrasse 1 is Clara's and outside Bernd's tables: greyed with her name, not tappable
+            Assert.Contains("Terrasse 1\nClara\nTerrasse 2\nzum Gastraum", geraet.Run("tap zur Terrasse"));
+            Assert.Contains("ist nicht aktiv", geraet.Run("tap Terrasse 1"));
+            geraet.Run("tap zum Gastraum");
+            Assert.Contains("*Bonieren*", Bis(geraet, "tap Tisch 2", "Tisch 2 (2)"));
+
+            Bis(geraet, "tab Offen", "[Tischplan schließen]");
+            geraet.Run("tap Rechnung");
+            Assert.Contains("Liste RechnungListView", Bis(geraet, "tap Tisch 3", "RechnungListView"));
+            Bis(geraet, "back", "[Tischplan schließen]");
+            geraet.Run("tap Tischplan schließen");
+        }
+
+        [Fact]
+        public void ToolsTabSetsPriceLevelMovementTypeStornoPrinterRoomAndReturnsToTheMenu()
+        {
+            Buchen(1, 5, 1);
+            var geraet = Bonieren("Chef", "1234");
+            geraet.Run("tab Tools");
+            Assert.Contains("Preisebene (P2)", geraet.Run("pick PickerPreisebene 2"));
+
+            // a special movement type goes to ordering (no place), which takes price level 2
+            var schirm = geraet.Run("pick PickerBewegungsart Personal");
+            Assert.Contains("*Bonieren*", schirm);
+            Assert.Contains("Personal\nP2 Chef", schirm);
+            geraet.Run("tap Getränke");
+            Assert.Contains("3,00 € | Personal | Cola", geraet.Run("tap Cola"));
+
+            // STORNO without a place goes to the Offen tab, whose rows then offer STORNO
+            geraet.Run("tab Tools");
+            geraet.Run("tap STORNO");
+            Assert.Contains("[0] Tisch 5 |  (5) | 4,20 € | [STORNO]", Bis(geraet, "tap Tische", "[STORNO]"));
+            geraet.Run("tab Tools");
+            Assert.Contains("[0] Tisch 5 |  (5) | 4,20 € | [Rechnung]", Bis(geraet, "tap STORNO", "[Rechnung]"));
+
+            geraet.Run("tab Tools");
+            geraet.Run("pick PickerRechnungsdrucker Terrasse");
+            geraet.Run("pick PickerSortiergruppe Hauptgang");
+            Assert.Equal("Hauptgang", Global.GlobaleSortierGruppe.Bezeichnung);
+            Assert.Contains("Picker PickerStandardraum: keinen Tischplan verwenden | Gastraum | >Terrasse<", geraet.Run("pick PickerStandardraum Terrasse"));
+            Assert.Equal(2, SelbevikDatabase.GetStammDaten().RechnungDruckerNummer);
+            Assert.Equal(2, SelbevikDatabase.GetStammDaten().StandardRaumNummer);
+            geraet.Run("pick PickerPreisebene 0");
+            Assert.StartsWith("== JalmeBex", geraet.Run("tap Hauptmenü"));
+        }
+    }
+}
