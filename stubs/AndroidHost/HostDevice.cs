@@ -32,6 +32,8 @@ namespace AndroidHost
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = deutsch;
             Directory.CreateDirectory(dataFolder);
             Environment.SetEnvironmentVariable("HOME", dataFolder);
+            // The app's own folder exists on the device.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
 
             var geraet = new HostDevice();
             Android.OS.Host.Ausgabe = text => { lock (geraet.ausgabe) geraet.ausgabe.Add(text); Console.WriteLine(text); };

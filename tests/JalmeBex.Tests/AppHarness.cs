@@ -26,6 +26,8 @@ namespace JalmeBex.Tests
             if (beforeStart != null)
             {
                 Environment.SetEnvironmentVariable("HOME", ordner);
+                Directory.CreateDirectory(Path.Combine(ordner, "Documents"));
+                Xamarin.Forms.Forms.Init(null, null);
                 new SelbevikDatabase();
                 beforeStart(ordner);
             }
