@@ -68,9 +68,10 @@ namespace AndroidHost
                 var text = new StringBuilder();
                 var kette = Bildschirm.Seiten(Bildschirm.Anwendung.MainPage);
                 text.AppendLine("== " + string.Join(" > ", kette.Where(s => !(s is NavigationPage)).Select(Titel)));
-                foreach (var element in Sichtbare(kette.Last()))
+                var sichtbare = Sichtbare(kette.Last());
+                foreach (var element in sichtbare)
                 {
-                    var zeile = Zeile(element);
+                    var zeile = Zeile(element, sichtbare);
                     if (zeile != null) text.AppendLine(zeile);
                 }
                 var meldung = OffeneMeldung();
@@ -116,10 +117,13 @@ namespace AndroidHost
             return liste;
         }
 
-        static string Name(Element e) => string.IsNullOrEmpty(e.StyleId) ? string.Empty : " " + e.StyleId;
+        /// <summary>A view without x:Name is named #n, its place among the views of its kind.</summary>
+        static string Name(Element e, List<Element> alle) =>
+            " " + (string.IsNullOrEmpty(e.StyleId) ? "#" + alle.Where(x => x.GetType() == e.GetType()).ToList().IndexOf(e) : e.StyleId);
 
-        static string Zeile(Element e)
+        static string Zeile(Element e, List<Element> alle)
         {
+            string Name(Element x) => HostDevice.Name(x, alle);
             switch (e)
             {
                 case Label l:
@@ -153,7 +157,10 @@ namespace AndroidHost
         {
             if (zelle is TextCell tc) return new[] { tc.Text, tc.Detail }.Where(t => !string.IsNullOrEmpty(t));
             if (zelle is ViewCell vc && vc.View != null)
-                return Sichtbare(vc.View).Select(Zeile).Where(t => t != null);
+            {
+                var sichtbare = Sichtbare(vc.View);
+                return sichtbare.Select(e => Zeile(e, sichtbare)).Where(t => t != null);
+            }
             return Enumerable.Empty<string>();
         }
 
@@ -163,7 +170,7 @@ namespace AndroidHost
             var seite = Bildschirm.Seiten(app.MainPage).Last();
             var elemente = Sichtbare(seite);
             T Benannt<T>(string name) where T : Element =>
-                elemente.OfType<T>().FirstOrDefault(x => x.StyleId == name || (x as Entry)?.Placeholder == name)
+                elemente.OfType<T>().FirstOrDefault(x => Name(x, elemente) == " " + name || (x as Entry)?.Placeholder == name)
                 ?? throw new ArgumentException($"kein {typeof(T).Name} '{name}' auf dem Schirm");
             var teile = rest.Split(new[] { ' ' }, 2);
             string zweites = teile.Length > 1 ? teile[1] : string.Empty;
