@@ -1,7 +1,27 @@
-// SKELETON: compiles only; to be replaced by the real implementation.
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Threading.Tasks;
-using JalmeBex.Models;
+using System;
+using System.Globalization;
+using Xamarin.Forms;
 
-namespace JalmeBex.Converter { public class RechnungDatumAnzeigen : Xamarin.Forms.IValueConverter { public object Convert(object v, System.Type t, object p, System.Globalization.CultureInfo c) => null; public object ConvertBack(object v, System.Type t, object p, System.Globalization.CultureInfo c) => null; } }
+namespace JalmeBex.Converter
+{
+	public class RechnungDatumAnzeigen : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			try
+			{
+				// Datum der Bonierrunde als Text
+				return $"{(DateTime)value:dd.MM.yyyy HH:mm}";
+			}
+			catch (Exception)
+			{
+				return "";
+			}
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotSupportedException();
+		}
+	}
+}

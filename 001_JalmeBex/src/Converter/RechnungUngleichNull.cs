@@ -1,7 +1,27 @@
-// SKELETON: compiles only; to be replaced by the real implementation.
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Threading.Tasks;
-using JalmeBex.Models;
+using System;
+using System.Globalization;
+using Xamarin.Forms;
 
-namespace JalmeBex.Converter { public class RechnungUngleichNull : Xamarin.Forms.IValueConverter { public object Convert(object v, System.Type t, object p, System.Globalization.CultureInfo c) => null; public object ConvertBack(object v, System.Type t, object p, System.Globalization.CultureInfo c) => null; } }
+namespace JalmeBex.Converter
+{
+	public class RechnungUngleichNull : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			try
+			{
+				// Betrag ungleich 0 wird angezeigt
+				return (double)value != 0;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotSupportedException();
+		}
+	}
+}
