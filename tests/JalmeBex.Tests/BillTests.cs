@@ -1,0 +1,212 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using AndroidHost;
+using JalmeBex.Daten;
+using JalmeBex.Models;
+using JalmeBex.Pages;
+using Kasse;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace JalmeBex.Tests
+{
+    /// <summary>
+    /// Bill, payment, sum screen, storno and transfer (jobs 10, 11, 12) against the till stand-in.
+    /// The lines are booked on the till by a second device (raw protocol); the bill page is pushed
+    /// the way the Offen tab's "Rechnung"/"STORNO" button does.
+    /// </summary>
+    public class BillTests : IDisposable
+    {
+        readonly KasseServer kasse = KasseServer.Start();
+        readonly ITestOutputHelper aus;
+        public BillTests(ITestOutputHelper aus) { this.aus = aus; }
+        public void Dispose() => kasse.Stop();
+
+        HostDevice Starten(bool unbarFragen = false)
+        {
+            Global.Storno = false;
+            var geraet = AppHarness.Start();
+            UiThread.Ausfuehren(() =>
+            {
+                AppHarness.StoreWaiters(new StammKellner { Nummer = 1, Name = "Chef", Bonieren = true, Storno = true, Zimmer = true, Gast = true });
+                var server = SelbevikDatabase.GetStammDatenServer();
+                server.IP = "127.0.0.1";
+                server.Port = kasse.Port.ToString();
+                SelbevikDatabase.SetStammDatenServer(server);
+                var daten = SelbevikDatabase.GetStammDaten();
+                daten.RechnungUnbareSummenNachfragen = unbarFragen;
+                SelbevikDatabase.SetStammDaten(daten);
+                SelbevikDatabase.Connection.Insert(new StammRechnungsDrucker { Nr = 1, Bezeichnung = "Theke" });
+                SelbevikDatabase.Connection.Insert(new StammUnbar { Nr = 3, Bezeichnung = "Gutschein" });
+                SelbevikDatabase.Connection.Insert(new StammArtikel { Nr = 3, ArtText = "Bier 0,5l", ArtDrucker1 = 1 });
+            });
+            geraet.Run("tap Bediener anmelden");
+            geraet.Run("pick PickerBediener Chef");
+            geraet.Run("tap OK");
+            return geraet;
+        }
+
+        string Anfrage(string zeile)
+        {
+            using var client = new TcpClient("127.0.0.1", kasse.Port);
+            var strom = client.GetStream();
+            new StreamWriter(strom) { AutoFlush = true }.WriteLine(zeile);
+            return new StreamReader(strom).ReadLine();
+        }
+
+        /// <summary>One round on a table, booked by another device.</summary>
+        void Bonieren(double tisch, params (int Menge, int ArtNr, string Text, string Preis)[] zeilen)
+        {
+            foreach (var z in zeilen)
+                Anfrage($"V2_BonierArtikel;0;T;{z.ArtNr};{z.Text};;{z.Preis};False;1;1;0;1;1;{tisch};0;1;{z.Menge};0;0;1;1;0;0;0;0;False;0;0;0;");
+            Anfrage("V2_BoniereArtikel2;0;T;");
+        }
+
+        /// <summary>The open places on the till: "Nummer;Wo;Bezeichnung;Betrag" each.</summary>
+        string Offen() => string.Join(" ", Enumerable.Range(1, int.Parse(Anfrage("V2_TischOffenAnzahl;0;;")))
+            .Select(i => string.Join(";", Anfrage($"V2_TischOffen;{i};;").Split(';').Skip(1))));
+
+        string Rechnung(HostDevice geraet, double tisch, string warten = "[X]\n")
+        {
+            UiThread.Ausfuehren(() => { Application.Current.MainPage.Navigation.PushAsync(new RechnungSchreiben(tisch, 1, $"Tisch {tisch}")); });
+            return geraet.WaitFor(warten);
+        }
+
+        /// <summary>Runs the commands one after the other; the screen after the last.</summary>
+        string Run(HostDevice geraet, params string[] befehle)
+        {
+            string schirm = null;
+            foreach (var befehl in befehle) { schirm = geraet.Run(befehl); aus.WriteLine("> " + befehl + "\n" + schirm); }
+            return schirm;
+        }
+
+        /// <summary>A command whose outcome comes after a till request: waits for the text.</summary>
+        string Warten(HostDevice geraet, string befehl, string text)
+        {
+            Run(geraet, befehl);
+            return geraet.WaitFor(text);
+        }
+
+        void Gedruckt(string text)
+        {
+            for (int i = 0; i < 100 && !kasse.Ausgabe.Contains(text); i++) Thread.Sleep(100);
+            Assert.Contains(text, kasse.Ausgabe);
+        }
+
+        [Fact]
+        public void BillSelectsQuantitiesPrintsInterimBillAndBillsWithANonCashPartUntilThePlaceIsPaid()
+        {
+            Bonieren(5, (2, 3, "Bier 0,5l", "4,20"));
+            Bonieren(5, (1, 5, "Kaffee", "2,90"));
+            var geraet = Starten(unbarFragen: true);
+            var schirm = Rechnung(geraet, 5);
+            Assert.Contains("Tisch 5 11,30 €", schirm);
+            Assert.Contains("[0] Chef\n  [1] 0 |  2x | Bier 0,5l | 8,40 €\n  [2] Chef\n  [3] 0 |  1x | Kaffee | 2,90 €", schirm);
+            Assert.Contains("Summe umgebucht: 4,20 €", Run(geraet, "rowtap RechnungListView 1 0"));
+
+            Run(geraet, "tap Tools", "tap Zwischenrechnung");
+            Gedruckt("ZWISCHENRECHNUNG Drucker 1 Theke");
+            Assert.Contains("   1 x Bier 0,5l                           4,20", kasse.Ausgabe);
+            Assert.Contains("5;1;Tisch 5;11,3", Offen());
+
+            // the payment page first: 3,00 of the 4,20 as a voucher
+            Warten(geraet, "tap Rechnung", "== Summe umgebucht 4,20 €");
+            Assert.Contains("Entry EntryUnbar1: \"4,2\"", Run(geraet, "pick PickerUnbar1 Gutschein"));
+            Run(geraet, "type EntryUnbar1 3");
+            Assert.Contains("Bar 1,20 €\nGutschein 3,00 €", Warten(geraet, "tap OK", "[schließen]"));
+            Gedruckt("  Bar                                      1,20");
+            Assert.Matches("Gutschein +3,00", kasse.Ausgabe);
+            Assert.Contains("[1] 0 |  1x | Bier 0,5l | 4,20 €", Warten(geraet, "tap schließen", "Tisch 5 7,10 €"));
+
+            // the rest, cash: all rows, then the page closes
+            Warten(geraet, "tap Rechnung", "== Rechnungssumme 7,10 €");
+            Assert.Contains("Bar 7,10 €", Warten(geraet, "tap OK", "[schließen]"));
+            Assert.StartsWith("== JalmeBex", Warten(geraet, "tap schließen", "== JalmeBex"));
+            Assert.Contains("  Bar                                      7,10", kasse.Ausgabe);
+            Assert.Equal("", Offen());
+
+            Assert.Contains("!! Rechnung: Keine Daten gefunden [OK]", Rechnung(geraet, 5, "Keine Daten"));
+            Assert.StartsWith("== JalmeBex", Run(geraet, "answer OK"));
+        }
+
+        [Fact]
+        public void StornoBooksTheSelectedQuantitiesNegativeOnTheTill()
+        {
+            Bonieren(5, (2, 3, "Bier 0,5l", "4,20"), (1, 5, "Kaffee", "2,90"));
+            var geraet = Starten();
+            Global.Storno = true; // the Tools tab's STORNO
+            Assert.Contains("[zurück]\n[STORNO]", Rechnung(geraet, 5));
+            Assert.Contains("!! STORNO: Bitte Artikel zum Stornieren auswählen. [OK]", Warten(geraet, "tap STORNO", "!! STORNO"));
+            Run(geraet, "answer OK", "rowtap RechnungListView 1 0");
+            Assert.StartsWith("== JalmeBex", Warten(geraet, "tap STORNO", "== JalmeBex"));
+            Assert.False(Global.Storno);
+            Gedruckt("  -1 x Bier 0,5l");
+            Assert.Equal("5;1;Tisch 5;7,1;", Offen());
+        }
+
+        [Fact]
+        public void TransferMovesTheSelectedLinesToAnotherTableAndTheRestToARoom()
+        {
+            Bonieren(5, (2, 3, "Bier 0,5l", "4,20"), (1, 5, "Kaffee", "2,90"));
+            var geraet = Starten();
+            Rechnung(geraet, 5);
+            Run(geraet, "rowtap RechnungListView 1 0", "tap Tools");
+            var schirm = Warten(geraet, "tap Transfer", "== Transfer");
+            Assert.Contains("== Transfer\nTisch 5 (5) 4,20 €\nListe TransferListView:\n  [0] 1x Bier 0,5l\nPicker PickerNachWo: >Tisch< | Zimmer | Gast", schirm);
+            Run(geraet, "type EntryNach 5");
+            Assert.Contains("!! Transfer: Transfer auf den gleichen Platz nicht möglich. [OK]", Warten(geraet, "tap übertragen", "!! Transfer"));
+            Run(geraet, "answer OK", "type EntryNach 7");
+            Assert.Contains("[1] 0 |  1x | Bier 0,5l | 4,20 €", Warten(geraet, "tap übertragen", "Tisch 5 7,10 €"));
+            Assert.Contains("von Tisch 5 (5) nach Tisch 7 (7)", kasse.Ausgabe);
+            Assert.Equal("5;1;Tisch 5;7,1; 7;1;Tisch 7;4,2;", Offen());
+
+            // nothing selected: everything moves, to a room
+            Run(geraet, "tap Tools");
+            Assert.Contains("[0] 1x Bier 0,5l\n  [1] 1x Kaffee", Warten(geraet, "tap Transfer", "== Transfer"));
+            Run(geraet, "pick PickerNachWo Zimmer", "type EntryNach 101");
+            Assert.StartsWith("== JalmeBex", Warten(geraet, "tap übertragen", "== JalmeBex"));
+            Assert.Equal("7;1;Tisch 7;4,2; 101;2;Zimmer 101;7,1;", Offen());
+        }
+
+        [Fact]
+        public void SelectedQuantitiesStayWithinTheirLineAndGiveTheSplitSumAtTheUnitPrice()
+        {
+            Bonieren(5, (3, 3, "Bier 0,5l", "4,20"), (2, 5, "Kaffee", "2,90"));
+            var geraet = Starten();
+            Rechnung(geraet, 5);
+            var schirm = Run(geraet, "rowtap RechnungListView 1 0", "rowtap RechnungListView 1 0", "rowtap RechnungListView 1 0", "rowtap RechnungListView 1 0");
+            Assert.Contains("[1] 3 |  3x | Bier 0,5l | 12,60 €", schirm);
+            Assert.Contains("Summe umgebucht: 12,60 €", schirm);
+            schirm = Run(geraet, "rowtap RechnungListView 1 1", "rowtap RechnungListView 2 0");
+            Assert.Contains("Summe umgebucht: 11,30 €", schirm);
+            schirm = Run(geraet, "rowtap RechnungListView 2 1", "rowtap RechnungListView 2 1", "rowtap RechnungListView 1 1", "rowtap RechnungListView 1 1");
+            Assert.Contains("[1] 0 |  3x | Bier 0,5l | 12,60 €\n  [2] 0 |  2x | Kaffee | 5,80 €\n[Tools]", schirm);
+            Assert.DoesNotContain("Summe umgebucht", schirm);
+        }
+
+        [Fact]
+        public void NonCashAmountsTypedOnThePaymentPageLeaveTheCashRestOnTheSumScreenAndTheBill()
+        {
+            Bonieren(5, (2, 3, "Bier 0,5l", "4,20"), (1, 5, "Kaffee", "2,90"));
+            var geraet = Starten();
+            Rechnung(geraet, 5);
+            Run(geraet, "tap Tools");
+            Warten(geraet, "tap Bezahlung", "== Rechnungssumme 11,30 €");
+            Run(geraet, "pick PickerUnbar1 Gutschein", "type EntryUnbar1 5,5", "pick PickerUnbar2 Gutschein", "type EntryUnbar2 x");
+            Assert.Contains("Gutschein\n5,50 €\n[Tools]", Warten(geraet, "tap OK", "[Tools]"));
+            Run(geraet, "tap Tools");
+            Warten(geraet, "tap Bezahlung", "== Rechnungssumme");
+            Run(geraet, "type EntryUnbar2 2");
+            Warten(geraet, "tap OK", "[Tools]");
+            Assert.Contains("Bar 3,80 €\nGutschein 5,50 €\nGutschein 2,00 €", Warten(geraet, "tap Rechnung", "[schließen]"));
+            Gedruckt("  Bar                                      3,80");
+            Assert.Matches("SUMME +11,30\n.*Gutschein +5,50\n.*Gutschein +2,00\n  Bar", kasse.Ausgabe);
+            Assert.StartsWith("== JalmeBex", Warten(geraet, "tap schließen", "== JalmeBex"));
+        }
+    }
+}
