@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading;
+using AndroidHost;
+using JalmeBex.Daten;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace JalmeBex.Tests
+{
+    public class DeviceTests : IDisposable
+    {
+        static readonly string Skript = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/UpdateServer/update_server.py"));
+        readonly List<Process> server = new List<Process>();
+
+        [Fact]
+        public void DevicePageShowsTheDeviceAndKeepsChangedSettings()
+        {
+            var geraet = Starten();
+            var schirm = geraet.Run("tap Gerät");
+            Assert.Contains(SelbevikDatabase.GetSN_Geraet(), schirm);
+            Assert.Contains("Android 13", schirm);
+            Assert.Contains("JalmeBex-Host Stand-in", schirm);
+            Assert.Contains(DependencyService.Get<IFileHelper>().GetLocalFilePath("SelbevikDB.db3"), schirm);
+
+            foreach (var befehl in new[] { "set sliderTasten 150", "set StepperHaupReihen 2", "set sliderTischPlan 80", "toggle SwitchUnbareSummenNachfragen", "toggle SwitchSummenanzeigeNichtDrehen", "toggle SwitchBonierungenMitRechnung" })
+                geraet.Run(befehl);
+            geraet.Run("back");
+            schirm = geraet.Run("tap Gerät");
+            foreach (var zeile in new[] { "Slider sliderTasten: 150", "Stepper StepperHaupReihen: 2", "Slider sliderTischPlan: 80", "Switch SwitchUnbareSummenNachfragen: an", "Switch SwitchSummenanzeigeNichtDrehen: an", "Switch SwitchBonierungenMitRechnung: an" })
+                Assert.Contains(zeile, schirm);
+        }
+
+        [Fact]
+        public void UpdateOffersANewerVersionHandsItsApkToTheInstallerAndTellsSameVersionOrNoServer()
+        {
+            var geraet = Starten();
+            geraet.Run("tap Gerät");
+
+            var neuer = UpdateServer("1.14.000");
+            geraet.Run("tap Nach Upadte suchen");
+            var schirm = geraet.WaitFor("Update verfügbar");
+            Assert.Contains("Version 1.14.000", schirm);
+            Assert.Contains("Neue Version von Selbevik Funkbonieren", schirm);
+            geraet.Run("tap Update laden und installieren");
+            for (int i = 0; i < 100 && !geraet.Output.Contains("[Paketinstaller]"); i++)
+                Thread.Sleep(100);
+            Assert.Contains("Fortschritt progVerlauf: 0,05", geraet.Run("show"));
+            var apk = Regex.Match(geraet.Output, @"\[Paketinstaller\] android.intent.action.VIEW file://(\S+) \(application/vnd.android.package-archive\)").Groups[1].Value;
+            Assert.Equal(3500000, new FileInfo(apk).Length);
+            Assert.Contains("GET http://www.update-server.example/Update/eu.alvifen.JalmeBexbonieren.apk -> 200", Stop(neuer));
+
+            geraet.Run("back");
+            var gleich = UpdateServer("1.13.006");
+            geraet.Run("tap Nach Upadte suchen");
+            Assert.Contains("Version auf dem Server: 1.13.006", geraet.WaitFor("Version ist aktuell"));
+            Stop(gleich);
+
+            geraet.Run("back");
+            geraet.Run("tap Nach Upadte suchen");
+            Assert.Contains("Der Server konnte nicht erreicht werden", geraet.WaitFor("Server nicht erreicht"));
+        }
+
+        /// <summary>Starts the app; the log-off waiter gets the right for the device page.</summary>
+        static HostDevice Starten()
+        {
+            var geraet = AppHarness.Start();
+            UiThread.Ausfuehren(() => Global.GlobKellnerAngemeldet.StammdatenGeraet = true);
+            geraet.Run("tap Stammdaten");
+            return geraet;
+        }
+
+        /// <summary>Starts the update server stand-in with the version it offers and makes it the process' proxy.</summary>
+        Process UpdateServer(string version)
+        {
+            var p = Process.Start(new ProcessStartInfo("python3", $"\"{Skript}\" --port 0 --version {version}") { RedirectStandardOutput = true });
+            server.Add(p);
+            int port = int.Parse(Regex.Match(p.StandardOutput.ReadLine(), @"127\.0\.0\.1:(\d+)").Groups[1].Value);
+            HttpClient.DefaultProxy = WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+            return p;
+        }
+
+        /// <summary>Stops the server (its port stays the proxy, now refused) and returns its log.</summary>
+        static string Stop(Process p)
+        {
+            p.Kill();
+            return p.StandardOutput.ReadToEnd();
+        }
+
+        public void Dispose()
+        {
+            foreach (var p in server)
+                if (!p.HasExited) p.Kill();
+        }
+    }
+}
