@@ -29,11 +29,11 @@ namespace JalmeBex.Tests
             Assert.Contains("JalmeBex-Host Stand-in", schirm);
             Assert.Contains(DependencyService.Get<IFileHelper>().GetLocalFilePath("SelbevikDB.db3"), schirm);
 
-            foreach (var befehl in new[] { "set sliderTasten 150", "set StepperHaupReihen 2", "set sliderTischPlan 80", "toggle SwitchUnbareSummenNachfragen", "toggle SwitchSummenanzeigeNichtDrehen", "toggle SwitchBonierungenMitRechnung" })
+            foreach (var befehl in new[] { "set sliderTasten 150", "set StepperHaupReihen 2", "set sliderTischPlan 80", "toggle #4", "toggle #5", "toggle #6" })
                 geraet.Run(befehl);
             geraet.Run("back");
             schirm = geraet.Run("tap Gerät");
-            foreach (var zeile in new[] { "Slider sliderTasten: 150", "Stepper StepperHaupReihen: 2", "Slider sliderTischPlan: 80", "Switch SwitchUnbareSummenNachfragen: an", "Switch SwitchSummenanzeigeNichtDrehen: an", "Switch SwitchBonierungenMitRechnung: an" })
+            foreach (var zeile in new[] { "Slider sliderTasten: 150", "Stepper StepperHaupReihen: 2", "Slider sliderTischPlan: 80", "Switch #4: an", "Switch #5: an", "Switch #6: an" })
                 Assert.Contains(zeile, schirm);
         }
 
