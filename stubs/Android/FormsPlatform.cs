@@ -87,7 +87,7 @@ namespace Xamarin.Forms.Platform.Android
         public static void Ausfuehren(Action arbeit) => Ausfuehren(() => { arbeit(); return true; });
 
         /// <summary>Waits until the UI thread had no work (but animation frames) for the quiet time.</summary>
-        public static void Abwarten(int ruhigMs = 150, int hoechstensMs = 4000)
+        public static void Abwarten(int ruhigMs = 150, int hoechstensMs = 1500)
         {
             var ende = Stopwatch.GetTimestamp() + hoechstensMs * Stopwatch.Frequency / 1000;
             while (Stopwatch.GetTimestamp() < ende)

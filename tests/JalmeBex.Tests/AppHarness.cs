@@ -63,6 +63,13 @@ namespace JalmeBex.Tests
             SetStatic(typeof(Global), "_GlobalerRechnungsDrucker", null);
             SetStatic(typeof(Global), "_GlobalerStandardRaum", null);
             Definitionen.GesperrteArtikel.Clear();
+            Global.Storno = false;
+            Global.GlobalePreisebene = Global.GlobalePreisebeneVorgabeDurchKasse = 1;
+            Global.GlobalePreisebeneUeberschrieben = false;
+            Global.GlobaleBewegungsart = null;
+            Global.GlobaleSortierGruppe = null;
+            JalmeBex.Pages.BonierenTabs.TabBonieren.MeinBinding = null;
+            VM_BonierenOffen.TischOffenAlle.Clear();
         }
 
         public static void SetStatic(Type typ, string name, object wert)
