@@ -55,11 +55,6 @@ namespace JalmeBex.Pages
         async void UebertragenClicked(object sender, EventArgs e)
         {
             double.TryParse(EntryNach.Text, out double NachTisch);
-            if (NachTisch == 0)
-            {
-                await DisplayAlert("Transfer", "Bitte Nummer eingeben.", "OK");
-                return;
-            }
 
             UebertragenButton.IsEnabled = false;
             try
