@@ -9,24 +9,29 @@ using JalmeBex.Daten;
 using JalmeBex.Pages.BonierenTabs;
 using Kasse;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace JalmeBex.Tests
 {
     /// <summary>Open places (Offen tab), choosing a place, the floor plan and the Tools tab.</summary>
-    public class PlacesTests
+    public class PlacesTests : IDisposable
     {
-        KasseServer kasse = KasseServer.Start();
+        readonly KasseServer kasse = KasseServer.Start();
+        public void Dispose() => kasse.Stop();
 
         /// <summary>Device with the till's master data, the waiter logged in, on the Bonieren page.</summary>
         HostDevice Bonieren(string kellner, string passwort)
         {
             var geraet = AppHarness.Start();
-            var server = SelbevikDatabase.GetStammDatenServer();
-            server.IP = "127.0.0.1";
-            server.Port = kasse.Port.ToString();
-            SelbevikDatabase.SetStammDatenServer(server);
-            kasse.SeriennummerEintragen(SelbevikDatabase.GetSN_Geraet());
+            UiThread.Ausfuehren(() =>
+            {
+                var server = SelbevikDatabase.GetStammDatenServer();
+                server.IP = "127.0.0.1";
+                server.Port = kasse.Port.ToString();
+                SelbevikDatabase.SetStammDatenServer(server);
+                kasse.SeriennummerEintragen(SelbevikDatabase.GetSN_Geraet());
+            });
             geraet.Run("tap Stammdaten");
             geraet.Run("tap Stammdaten übertragen ...");
             geraet.WaitFor("[OK]", 30);
@@ -110,7 +115,7 @@ namespace JalmeBex.Tests
             // a room from the list: search filters it, "neu laden" reloads the rooms from the till
             Bis(geraet, "tab Offen", "]\n[+]");
             geraet.Run("tap Zimmer");
-            SelbevikDatabase.DeleteAll("StammZimmer");
+            UiThread.Ausfuehren(() => SelbevikDatabase.DeleteAll("StammZimmer"));
             Assert.Contains("Liste TGZListView:\n[neu laden]", geraet.Run("tap +"));
             geraet.Run("type Suche suite");
             Assert.Contains("Liste TGZListView:\n  [0] Suite 201 |  (201)\n[neu laden]", Bis(geraet, "tap neu laden", "Suite 201"));
@@ -130,9 +135,12 @@ namespace JalmeBex.Tests
             Assert.Contains("!! Tischanmeldung: Der Tisch 5 wird bereits von Bediener 4 benutzt!", Bis(geraet, "tap OK", "!!"));
             Assert.Contains("*Offen*", geraet.Run("answer nein"));
 
-            var stamm = SelbevikDatabase.GetStammDaten();
-            stamm.RevierZwag = true;
-            SelbevikDatabase.SetStammDaten(stamm);
+            UiThread.Ausfuehren(() =>
+            {
+                var stamm = SelbevikDatabase.GetStammDaten();
+                stamm.RevierZwag = true;
+                SelbevikDatabase.SetStammDaten(stamm);
+            });
             Assert.Contains("!! Tischanmeldung: Revierzwang [OK]", Bis(geraet, "row OffenListView 0", "!!"));
             Assert.Contains("*Offen*", geraet.Run("answer OK"));
 
