@@ -56,6 +56,28 @@ namespace JalmeBex
 
         private async void BtnBonieren_Clicked(object sender, EventArgs e)
         {
+            Funk.Uebertragen FNK = new Funk.Uebertragen();
+            // Preisebene der Kasse; antwortet die Kasse nicht, wird nur ohne die Einstellung
+            // NurBeiBestehenderVerbindungInsBonieren boniert
+            try
+            {
+                Global.GlobalePreisebeneVorgabeDurchKasse = int.Parse(await FNK.GetPreisebeneAsync());
+            }
+            catch (Exception ex)
+            {
+                if (SelbevikDatabase.GetStammDaten().NurBeiBestehenderVerbindungInsBonieren)
+                {
+                    await DisplayAlert("Bonieren", string.Format("Keine Verbindung zur Kasse.\n{0}", ex.Message), "OK");
+                    return;
+                }
+            }
+            Global.PreisEbeneSetzen();
+            await FNK.GestperrteArtikelUebertragen();
+
+            if (Pages.BonierenTabs.TabBonieren.MeinBinding == null)
+            {
+                Pages.BonierenTabs.TabBonieren.MeinBinding = new VM_Bonieren();
+            }
             await Navigation.PushAsync(new Bonieren());
         }
 

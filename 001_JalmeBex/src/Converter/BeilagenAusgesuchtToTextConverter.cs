@@ -1,7 +1,28 @@
-// SKELETON: compiles only; to be replaced by the real implementation.
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Threading.Tasks;
-using JalmeBex.Models;
+using System;
+using System.Globalization;
+using Xamarin.Forms;
 
-namespace JalmeBex.Converter { public class BeilagenAusgesuchtToTextConverter : Xamarin.Forms.IValueConverter { public object Convert(object v, System.Type t, object p, System.Globalization.CultureInfo c) => null; public object ConvertBack(object v, System.Type t, object p, System.Globalization.CultureInfo c) => null; } }
+namespace JalmeBex.Converter
+{
+	public class BeilagenAusgesuchtToTextConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			// StammBeilagen.Ausgesucht: 1 ausgewählt, 2 abgewählt, sonst unverändert
+			switch (value as int?)
+			{
+				case 1:
+					return "mit";
+				case 2:
+					return "ohne";
+				default:
+					return string.Empty;
+			}
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotSupportedException();
+		}
+	}
+}

@@ -1,7 +1,31 @@
-// SKELETON: compiles only; to be replaced by the real implementation.
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Threading.Tasks;
-using JalmeBex.Models;
+using System;
+using System.Globalization;
+using Xamarin.Forms;
 
-namespace JalmeBex.Converter { public class StornoToFarbeConverter : Xamarin.Forms.IValueConverter { public object Convert(object v, System.Type t, object p, System.Globalization.CultureInfo c) => null; public object ConvertBack(object v, System.Type t, object p, System.Globalization.CultureInfo c) => null; } }
+namespace JalmeBex.Converter
+{
+	public class StornoToFarbeConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			try
+			{
+				// Negative Menge (Storno) rot, sonst schwarz
+				if ((int)value < 0)
+				{
+					return (Color)Application.Current.Resources["Selbevik_Rot"];
+				}
+				return Color.Black;
+			}
+			catch (Exception)
+			{
+				return Color.Black;
+			}
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotSupportedException();
+		}
+	}
+}

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 using JalmeBex.Daten;
+using JalmeBex.Funk;
 using JalmeBex.Models;
 using JalmeBex.Services;
 
@@ -36,6 +38,12 @@ public partial class TabBonieren : ContentPage
     int HauptTasenReihenAnzeigen = 4;
     bool VorabArtikelBehandeln = false;
     Models.StammVorabArt VorabArtikel = new Models.StammVorabArt();
+    int AnzahlDerGesperrtenArtikel = 0;
+
+    // Beilagen aller Artikel der Liste, verbunden über BeilagenNummer = BeilagenNummerAufBon;
+    // statisch wie MeinBinding, damit sie zur Liste passen.
+    static List<StammBeilagen> BeilagenAlle = new List<StammBeilagen>();
+    static int BeilagenNummerLetzte = 0;
 
     public TabBonieren()
     {
@@ -508,5 +516,203 @@ public partial class TabBonieren : ContentPage
 
 
         }
+    }
+
+    /// <summary>
+    /// Artikeltaste; CommandParameter ist die StammTasten. ArtType 0 Artikel, 1 Vorabartikel (ändert
+    /// den nächsten Artikel), 2 Bon-Info-Artikel (die Zahl steht in PreisBonieren).
+    /// </summary>
+    private async void ButtonTaste_Clicked(object sender, EventArgs e)
+    {
+        if (TasteInArtbeit)
+            return;
+        TasteInArtbeit = true;
+        try
+        {
+            StammTasten Taste = (StammTasten)((Button)sender).CommandParameter;
+            StammArtikel Artikel;
+
+            if (Taste.ArtType == 1)
+            {
+                VorabArtikel = SelbevikDatabase.GetStammVorabArtikel(Taste.ArtNr);
+                VorabArtikelBehandeln = VorabArtikel != null;
+                return;
+            }
+            if (Taste.ArtType == 2)
+            {
+                StammBonInfoArt Info = SelbevikDatabase.GetStammBonInfoArtikel(Taste.ArtNr);
+                Artikel = new StammArtikel() { Nr = Info.Nr, ArtText = Info.Bezeichnung, BonInfoArt = true, FreiPreis = Info.ZahlEingeben };
+            }
+            else
+            {
+                Artikel = SelbevikDatabase.GetStammArtikel(Taste.ArtNr);
+                if (Artikel == null || Taste.Bonsperre || Artikel.BonierSperre || Definitionen.GesperrteArtikel.Contains(Taste.ArtNr))
+                {
+                    await DisplayAlert("Bonieren", string.Format("{0} ist gesperrt.", Taste.Beschriftung), "OK");
+                    return;
+                }
+                double[] Preise = { Artikel.ArtPreis1, Artikel.ArtPreis2, Artikel.ArtPreis3, Artikel.ArtPreis4, Artikel.ArtPreis5,
+                    Artikel.ArtPreis6, Artikel.ArtPreis7, Artikel.ArtPreis8, Artikel.ArtPreis9, Artikel.ArtPreis10 };
+                Artikel.PreisBonieren = Preise[Global.GlobalePreisebene - 1];
+                // Ohne Preis in der Preisebene gilt Preis 1
+                if (Artikel.PreisBonieren == 0)
+                    Artikel.PreisBonieren = Artikel.ArtPreis1;
+                Artikel.Menge = 1;
+
+                if (VorabArtikelBehandeln)
+                {
+                    Artikel.PreisBonieren = Artikel.PreisBonieren * VorabArtikel.Mal / VorabArtikel.Dividiert + VorabArtikel.Plus - VorabArtikel.Minus;
+                    Artikel.ArtText = VorabArtikel.TxtHinten ? Artikel.ArtText + " " + VorabArtikel.Text : VorabArtikel.Text + " " + Artikel.ArtText;
+                    Artikel.LagerMal = VorabArtikel.LagerMal;
+                    Artikel.LagerDiv = VorabArtikel.LagerDividiert;
+                    Artikel.LagerPlus = VorabArtikel.LagerPlus;
+                    Artikel.LagerMinus = VorabArtikel.LagerMinus;
+                    VorabArtikelBehandeln = false;
+                }
+            }
+            Artikel.PreisEbene = Global.GlobalePreisebene;
+            Artikel.Bediener = MeinBinding.Bediener;
+            Artikel.Tisch = MeinBinding.WerWoTisch;
+            Artikel.Wo = MeinBinding.WerWoWo;
+            Artikel.WerWoText = MeinBinding.WerWoText;
+            Artikel.Bewegungsart = Global.GlobaleBewegungsart.Nr;
+            Artikel.SortierGruppe = Global.GlobaleSortierGruppe.Sortierung;
+
+            if (Artikel.ZubereitungsArten)
+            {
+                BonierenArtikel.Zubereitungsart Zub = new BonierenArtikel.Zubereitungsart(Artikel);
+                await SeiteAbwarten(Zub, () => Zub.SeiteOffen);
+            }
+            if (Artikel.BeilagenGruppe != 0)
+            {
+                BonierenArtikel.Beilagen Beil = new BonierenArtikel.Beilagen() { ArtikelZurBeilage = Artikel, BeilagenGruppe = SelbevikDatabase.GetStammBeilagenGruppe(Artikel.BeilagenGruppe) };
+                await SeiteAbwarten(Beil, () => Beil.SeiteOffen);
+                Artikel.BeilagenNummer = ++BeilagenNummerLetzte;
+                foreach (StammBeilagen Beilage in Beil.BeilagenAusgesucht.Where(b => b.Ausgesucht != 0))
+                {
+                    Beilage.BeilagenNummerAufBon = Artikel.BeilagenNummer;
+                    BeilagenAlle.Add(Beilage);
+                }
+            }
+            if (Artikel.FreiPreis || Artikel.FreiText)
+            {
+                BonierenArtikel.FreiPreisText Frei = new BonierenArtikel.FreiPreisText() { Artikel = Artikel };
+                await SeiteAbwarten(Frei, () => Frei.SeiteOffen);
+            }
+            if (Artikel.GewichtsEingabe)
+            {
+                BonierenArtikel.Gewicht Gew = new BonierenArtikel.Gewicht() { Artikel = Artikel };
+                await SeiteAbwarten(Gew, () => Gew.SeiteOffen);
+            }
+
+            MeinBinding.ArtikelAnzeigen.Add(Artikel);
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Bonieren", ex.Message, "OK");
+        }
+        finally
+        {
+            TasteInArtbeit = false;
+        }
+    }
+
+    /// <summary>
+    /// Zeigt eine Artikelseite und wartet, bis sie geschlossen ist (SeiteOffen der Seite).
+    /// </summary>
+    private async Task SeiteAbwarten(Page Seite, Func<bool> SeiteOffen)
+    {
+        await Navigation.PushAsync(Seite);
+        while (SeiteOffen())
+        {
+            await Task.Delay(100);
+        }
+    }
+
+    private void Plus_Clicked(object sender, EventArgs e)
+    {
+        StammArtikel Artikel = (StammArtikel)((BindableObject)sender).BindingContext;
+        if (!Artikel.BonInfoArt)
+            Artikel.Menge++;
+    }
+
+    /// <summary>
+    /// Unter 1 nur bei Storno, siehe StammArtikel.Menge.
+    /// </summary>
+    private void Minus_Clicked(object sender, EventArgs e)
+    {
+        StammArtikel Artikel = (StammArtikel)((BindableObject)sender).BindingContext;
+        if (!Artikel.BonInfoArt)
+            Artikel.Menge--;
+    }
+
+    private async void Menue_Clicked(object sender, EventArgs e)
+    {
+        StammArtikel Artikel = (StammArtikel)((BindableObject)sender).BindingContext;
+        List<StammBeilagen> Beilagen = BeilagenAlle.Where(b => b.BeilagenNummerAufBon == Artikel.BeilagenNummer).ToList();
+        BonierenArtikelDetails Details = new BonierenArtikelDetails(Artikel, Beilagen);
+        await SeiteAbwarten(Details, () => Details.SeiteOffen);
+
+        if (Details.SofortStorno)
+        {
+            MeinBinding.ArtikelAnzeigen.Remove(Artikel);
+            BeilagenAlle.RemoveAll(b => Beilagen.Contains(b));
+        }
+        else
+        {
+            // Der Preis meldet keine Änderung, die Zeile wird neu gezeichnet
+            MeinBinding.ArtikelAnzeigen[MeinBinding.ArtikelAnzeigen.IndexOf(Artikel)] = Artikel;
+        }
+    }
+
+    private async void TastenClose_Clicked(object sender, EventArgs e)
+    {
+        ScrollHauptTastenImmerSichtbar.IsVisible = false;
+        TastenCloseButton.IsVisible = false;
+        ScrollTasten.IsVisible = false;
+        ScrollHauptTasten.IsVisible = true;
+        await ScrollHauptTasten.ScrollToAsync(ButtomHauptTaste, ScrollToPosition.Start, false);
+    }
+
+    /// <summary>
+    /// Sendet jede noch nicht gesendete Zeile mit ihren Beilagen, dann den Bonierbefehl; die Kasse
+    /// druckt den Bon. Danach ist die Liste leer, bei "Bon & Rech" folgt die Rechnung des Platzes.
+    /// </summary>
+    private async void BonierenButton_ClickedAsync(object sender, EventArgs e)
+    {
+        if (MeinBinding.ArtikelAnzeigen.Count == 0)
+            return;
+        BonierenButton.IsEnabled = false;
+        try
+        {
+            Uebertragen FNK = new Uebertragen();
+            foreach (StammArtikel Artikel in MeinBinding.ArtikelAnzeigen.Where(a => !a.AnKasseGesendet).ToList())
+            {
+                await FNK.BoniereArtikelUebertragen(Artikel);
+                foreach (StammBeilagen Beilage in BeilagenAlle.Where(b => b.BeilagenNummerAufBon == Artikel.BeilagenNummer))
+                {
+                    await FNK.BoniereBeilagenUebertragen(Beilage);
+                }
+                Artikel.AnKasseGesendet = true;
+            }
+            if (!await FNK.BoniereBefehl())
+            {
+                throw new Exception("Die Kasse hat die Bonierung nicht bestätigt.");
+            }
+            MeinBinding.ArtikelAnzeigen.Clear();
+            BeilagenAlle.Clear();
+            ((TabOffen)((Bonieren)Parent).Children[0]).OffenLesenErzwingen = true;
+
+            if (MeineStammDaten.BonierungenMitRechnungAbschliessen)
+            {
+                RechnungSchreiben Rechnung = new RechnungSchreiben(MeinBinding.WerWoTisch, MeinBinding.WerWoWo, MeinBinding.WerWoText);
+                await SeiteAbwarten(Rechnung, () => Rechnung.SeiteOffen);
+            }
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Bonieren", ex.Message, "OK");
+        }
+        BonierenButton.IsEnabled = true;
     }
 }
