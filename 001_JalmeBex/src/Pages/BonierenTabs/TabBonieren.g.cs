@@ -540,7 +540,7 @@ namespace JalmeBex.Pages.BonierenTabs
             __valueTastenCloseButton.SetValue(global::Xamarin.Forms.VisualElement.HeightRequestProperty, 70.0);
             __valueTastenCloseButton.SetValue(global::Xamarin.Forms.VisualElement.WidthRequestProperty, 70.0);
             object __valueTastenCloseButtonColor = FindStaticResource("Selbevik_Button_Blau");
-            __valueTastenCloseButton.BackgroundColor = (global::Xamarin.Forms.Color)__valueTastenCloseButtonColor;
+            __valueTastenCloseButton.SetValue(global::Xamarin.Forms.VisualElement.BackgroundColorProperty, __valueTastenCloseButtonColor);
             global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__valueTastenCloseButtonColor, new global::System.Uri("Pages\\BonierenTabs\\TabBonieren.xaml", global::System.UriKind.Relative), 293, 154);
             __valueTastenCloseButton.SetValue(global::Xamarin.Forms.Button.BorderWidthProperty, 1.0);
             __valueTastenStack.Children.Add(__valueTastenCloseButton);
@@ -556,7 +556,7 @@ namespace JalmeBex.Pages.BonierenTabs
             __valueBonierenButton.SetValue(global::Xamarin.Forms.VisualElement.HeightRequestProperty, 70.0);
             __valueBonierenButton.SetValue(global::Xamarin.Forms.VisualElement.WidthRequestProperty, 70.0);
             object __valueBonierenButtonColor = FindStaticResource("Selbevik_Button_Gruen");
-            __valueBonierenButton.BackgroundColor = (global::Xamarin.Forms.Color)__valueBonierenButtonColor;
+            __valueBonierenButton.SetValue(global::Xamarin.Forms.VisualElement.BackgroundColorProperty, __valueBonierenButtonColor);
             global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__valueBonierenButtonColor, new global::System.Uri("Pages\\BonierenTabs\\TabBonieren.xaml", global::System.UriKind.Relative), 295, 212);
             __valueBonierenButton.SetValue(global::Xamarin.Forms.Button.BorderWidthProperty, 1.0);
             __valueGridSeite.Children.Add(__valueBonierenButton);
