@@ -581,12 +581,12 @@ public partial class TabBonieren : ContentPage
             if (Artikel.ZubereitungsArten)
             {
                 BonierenArtikel.Zubereitungsart Zub = new BonierenArtikel.Zubereitungsart(Artikel);
-                await SeiteAbwarten(Zub, () => Zub.SeiteOffen);
+                await SeiteAbwarten(Zub);
             }
             if (Artikel.BeilagenGruppe != 0)
             {
                 BonierenArtikel.Beilagen Beil = new BonierenArtikel.Beilagen() { ArtikelZurBeilage = Artikel, BeilagenGruppe = SelbevikDatabase.GetStammBeilagenGruppe(Artikel.BeilagenGruppe) };
-                await SeiteAbwarten(Beil, () => Beil.SeiteOffen);
+                await SeiteAbwarten(Beil);
                 Artikel.BeilagenNummer = ++BeilagenNummerLetzte;
                 foreach (StammBeilagen Beilage in Beil.BeilagenAusgesucht.Where(b => b.Ausgesucht != 0))
                 {
@@ -597,12 +597,12 @@ public partial class TabBonieren : ContentPage
             if (Artikel.FreiPreis || Artikel.FreiText)
             {
                 BonierenArtikel.FreiPreisText Frei = new BonierenArtikel.FreiPreisText() { Artikel = Artikel };
-                await SeiteAbwarten(Frei, () => Frei.SeiteOffen);
+                await SeiteAbwarten(Frei);
             }
             if (Artikel.GewichtsEingabe)
             {
                 BonierenArtikel.Gewicht Gew = new BonierenArtikel.Gewicht() { Artikel = Artikel };
-                await SeiteAbwarten(Gew, () => Gew.SeiteOffen);
+                await SeiteAbwarten(Gew);
             }
 
             MeinBinding.ArtikelAnzeigen.Add(Artikel);
@@ -618,15 +618,14 @@ public partial class TabBonieren : ContentPage
     }
 
     /// <summary>
-    /// Zeigt eine Artikelseite und wartet, bis sie geschlossen ist (SeiteOffen der Seite).
+    /// Zeigt eine Artikelseite und wartet, bis sie geht; ihr OnDisappearing hat die Werte dann übernommen.
     /// </summary>
-    private async Task SeiteAbwarten(Page Seite, Func<bool> SeiteOffen)
+    private async Task SeiteAbwarten(Page Seite)
     {
+        TaskCompletionSource<bool> Geschlossen = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        Seite.Disappearing += (s, e) => Geschlossen.TrySetResult(true);
         await Navigation.PushAsync(Seite);
-        while (SeiteOffen())
-        {
-            await Task.Delay(100);
-        }
+        await Geschlossen.Task;
     }
 
     private void Plus_Clicked(object sender, EventArgs e)
@@ -651,7 +650,7 @@ public partial class TabBonieren : ContentPage
         StammArtikel Artikel = (StammArtikel)((BindableObject)sender).BindingContext;
         List<StammBeilagen> Beilagen = BeilagenAlle.Where(b => b.BeilagenNummerAufBon == Artikel.BeilagenNummer).ToList();
         BonierenArtikelDetails Details = new BonierenArtikelDetails(Artikel, Beilagen);
-        await SeiteAbwarten(Details, () => Details.SeiteOffen);
+        await SeiteAbwarten(Details);
 
         if (Details.SofortStorno)
         {
@@ -705,8 +704,7 @@ public partial class TabBonieren : ContentPage
 
             if (MeineStammDaten.BonierungenMitRechnungAbschliessen)
             {
-                RechnungSchreiben Rechnung = new RechnungSchreiben(MeinBinding.WerWoTisch, MeinBinding.WerWoWo, MeinBinding.WerWoText);
-                await SeiteAbwarten(Rechnung, () => Rechnung.SeiteOffen);
+                await Navigation.PushAsync(new RechnungSchreiben(MeinBinding.WerWoTisch, MeinBinding.WerWoWo, MeinBinding.WerWoText));
             }
         }
         catch (Exception ex)
