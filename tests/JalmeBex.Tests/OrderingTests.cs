@@ -15,7 +15,6 @@ namespace JalmeBex.Tests
         static HostDevice Geraet(KasseServer kasse, string bediener = "Anna", string passwort = "")
         {
             var geraet = AppHarness.Start();
-            TabBonieren.MeinBinding = null;
             kasse.SeriennummerEintragen(UiThread.Ausfuehren(() => SelbevikDatabase.GetSN_Geraet()));
             geraet.Run("tap Stammdaten");
             geraet.Run("tap W-LAN Einstellungen");
