@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
 using AndroidHost;
 using JalmeBex.Daten;
+using JalmeBex.Models;
+using Kasse;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -18,13 +21,15 @@ namespace JalmeBex.Tests
     {
         static readonly string Skript = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/UpdateServer/update_server.py"));
         readonly List<Process> server = new List<Process>();
+        KasseServer kasse;
 
         [Fact]
-        public void DevicePageShowsTheDeviceAndKeepsChangedSettings()
+        public void DevicePageShowsTheDeviceKeepsChangedSettingsAndTheOrderingTabUsesThem()
         {
-            var geraet = Starten();
+            var geraet = MitStammdatenDerKasse();
+            geraet.Run("tap Stammdaten");
             var schirm = geraet.Run("tap Gerät");
-            Assert.Contains(SelbevikDatabase.GetSN_Geraet(), schirm);
+            Assert.Contains(UiThread.Ausfuehren(() => SelbevikDatabase.GetSN_Geraet()), schirm);
             Assert.Contains("Android 13", schirm);
             Assert.Contains("JalmeBex-Host Stand-in", schirm);
             Assert.Contains(DependencyService.Get<IFileHelper>().GetLocalFilePath("SelbevikDB.db3"), schirm);
@@ -35,6 +40,15 @@ namespace JalmeBex.Tests
             schirm = geraet.Run("tap Gerät");
             foreach (var zeile in new[] { "Slider sliderTasten: 150", "Stepper StepperHaupReihen: 2", "Slider sliderTischPlan: 80", "Switch #4: an", "Switch #5: an", "Switch #6: an" })
                 Assert.Contains(zeile, schirm);
+
+            geraet.Run("back");
+            geraet.Run("back");
+            geraet.Run("tap Bonieren");
+            Assert.Contains("[Bon &\nRech]", geraet.Run("tab Bonieren"));
+            // Tasten 150 % hoch (70 * 1,5), 2 Reihen Haupttasten: 20 Tasten aus Beschriftung und Knopf
+            var getraenke = UiThread.Ausfuehren(() => Beschriftung(Bildschirm.Seiten(Bildschirm.Anwendung.MainPage).Last(), "Getränke"));
+            Assert.Equal(105, getraenke.HeightRequest);
+            Assert.Equal(40, ((Grid)getraenke.Parent).Children.Count);
         }
 
         [Fact]
@@ -76,6 +90,26 @@ namespace JalmeBex.Tests
             return geraet;
         }
 
+        /// <summary>The device set to the till stand-in, its master data transferred, Chef (all rights) logged in.</summary>
+        HostDevice MitStammdatenDerKasse()
+        {
+            kasse = KasseServer.Start();
+            var geraet = AppHarness.Start();
+            kasse.SeriennummerEintragen(UiThread.Ausfuehren(() => SelbevikDatabase.GetSN_Geraet()));
+            UiThread.Ausfuehren(() => SelbevikDatabase.SetStammDatenServer(new StammServer { IP = "127.0.0.1", Port = kasse.Port.ToString() }));
+            geraet.Run("tap Stammdaten");
+            geraet.Run("tap Stammdaten übertragen ...");
+            geraet.WaitFor("Alle Stammdaten wurden übertragen.");
+            geraet.Run("tap OK");
+            geraet.Run("back");
+            foreach (var befehl in new[] { "tap Bediener anmelden", "pick PickerBediener Chef", "type PasswortEntry 1234", "tap OK" })
+                geraet.Run(befehl);
+            return geraet;
+        }
+
+        static Label Beschriftung(Element e, string text) => e is Label l && l.Text?.StartsWith(text) == true ? l
+            : ((IElementController)e).LogicalChildren.Select(k => Beschriftung(k, text)).FirstOrDefault(k => k != null);
+
         /// <summary>Starts the update server stand-in with the version it offers and makes it the process' proxy.</summary>
         Process UpdateServer(string version)
         {
@@ -97,6 +131,7 @@ namespace JalmeBex.Tests
         {
             foreach (var p in server)
                 if (!p.HasExited) p.Kill();
+            kasse?.Stop();
         }
     }
 }
