@@ -54,7 +54,8 @@ namespace JalmeBex.Tests
         [Fact]
         public void UpdateOffersANewerVersionHandsItsApkToTheInstallerAndTellsSameVersionOrNoServer()
         {
-            var geraet = Starten();
+            var geraet = MitStammdatenDerKasse();
+            geraet.Run("tap Stammdaten");
             geraet.Run("tap Gerät");
 
             var neuer = UpdateServer("1.14.000");
@@ -79,15 +80,6 @@ namespace JalmeBex.Tests
             geraet.Run("back");
             geraet.Run("tap Nach Upadte suchen");
             Assert.Contains("Der Server konnte nicht erreicht werden", geraet.WaitFor("Server nicht erreicht"));
-        }
-
-        /// <summary>Starts the app; the log-off waiter gets the right for the device page.</summary>
-        static HostDevice Starten()
-        {
-            var geraet = AppHarness.Start();
-            UiThread.Ausfuehren(() => Global.GlobKellnerAngemeldet.StammdatenGeraet = true);
-            geraet.Run("tap Stammdaten");
-            return geraet;
         }
 
         /// <summary>The device set to the till stand-in, its master data transferred, Chef (all rights) logged in.</summary>
