@@ -183,7 +183,11 @@ namespace AndroidHost
                 switch (befehl)
                 {
                     case "tap": return Tippen(elemente, rest);
-                    case "type": Benannt<InputView>(teile[0]).Text = zweites; return null;
+                    case "type":
+                        var eingabe = Benannt<InputView>(teile[0]);
+                        if (!eingabe.IsEnabled || Gesperrt(eingabe)) return "(gesperrt)";
+                        eingabe.Text = zweites;
+                        return null;
                     case "pick":
                         var picker = Benannt<Picker>(teile[0]);
                         picker.SelectedIndex = int.TryParse(zweites, out int index) ? index : picker.Items.IndexOf(zweites);
@@ -228,6 +232,14 @@ namespace AndroidHost
 
         static bool Tippbar(View v) => v is Button || v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
+        /// <summary>A disabled layout takes the touches of its children, as on Android.</summary>
+        static bool Gesperrt(Element e)
+        {
+            for (var p = e.Parent as VisualElement; p != null; p = p.Parent as VisualElement)
+                if (!p.IsEnabled) return true;
+            return false;
+        }
+
         /// <summary>A touch on what shows that text: the topmost tappable view over its middle.</summary>
         static string Tippen(List<Element> elemente, string text)
         {
@@ -246,6 +258,7 @@ namespace AndroidHost
 
         static string Druecken(View v)
         {
+            if (Gesperrt(v)) return "(gesperrt)";
             if (v is Button b)
             {
                 if (!b.IsEnabled) return $"([{b.Text}] ist nicht aktiv)";
