@@ -316,7 +316,8 @@ namespace Kasse
             {
                 ArtText = p[2],
                 Menge = artikel.Menge,
-                Preis = Math.Round(Zahl(p[3]) * artikel.Menge, 2),
+                // die Preisänderung steckt schon im Preis der Artikelzeile
+                Preis = 0,
                 ArtWG = artikel.ArtWG,
                 BeilagenNummer = int.Parse(p[1])
             });

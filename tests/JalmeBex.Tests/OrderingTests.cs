@@ -47,16 +47,13 @@ namespace JalmeBex.Tests
             Assert.Contains("*Offen*", geraet.WaitFor("*Offen*"));
         }
 
-        /// <summary>A table chosen on the Offen tab as TabOffen does it.</summary>
+        /// <summary>A table chosen on the Offen tab's "+" page by its number.</summary>
         static string Tisch(HostDevice geraet, double tisch, string text)
         {
             geraet.Run("tab Offen");
-            UiThread.Ausfuehren(() =>
-            {
-                TabBonieren.MeinBinding.WerWoTisch = tisch;
-                TabBonieren.MeinBinding.WerWoWo = 1;
-                return TabBonieren.MeinBinding.WerWoText = text;
-            });
+            geraet.Run("tap +");
+            geraet.Run("type Suche " + tisch);
+            Assert.Contains(text, geraet.Run("tap OK"));
             return geraet.Run("tab Bonieren");
         }
 
@@ -113,8 +110,8 @@ namespace JalmeBex.Tests
             Assert.Contains("Stammtisch (12)   Bediener: Chef\n   2 x Cola\n   1 x Wasser\n   1 x Kaffee", bon);
             Assert.Contains("   1 x Schnitzel\n       Pommes\n   1 x Steak medium\n   1 x Fisch", bon);
             Assert.DoesNotContain("Brotkorb", bon);
-            UiThread.Ausfuehren(() => new Funk.Uebertragen().TischeOffenLesen()).Wait();
-            Assert.Contains(VM_BonierenOffen.TischOffenAlle, t => t.Nummer == 12 && t.Betrag == 58.75);
+            geraet.Run("tab Offen");
+            Assert.Contains("Stammtisch |  (12) | 58,75 €", geraet.WaitFor("58,75 €"));
         }
 
         [Fact]
@@ -130,7 +127,7 @@ namespace JalmeBex.Tests
             geraet.Run("tap Getränke");
             var schirm = geraet.Run("tap Cola");
             Assert.Contains("P3 Anna", schirm);
-            Assert.Contains("3,20 € | Tisch 1 | Cola", schirm);
+            Assert.Contains("3,20 € | Tisch 1 (1) | Cola", schirm);
             geraet.Run("tab Tools");
             geraet.Run("tap Hauptmenü");
 
@@ -147,7 +144,7 @@ namespace JalmeBex.Tests
             geraet.Run("tap Getränke");
             schirm = geraet.Run("tap Cola");
             Assert.Contains("P2 Clara", schirm);
-            Assert.Contains("3,00 € | Tisch 1 | Cola", schirm);
+            Assert.Contains("3,00 € | Tisch 1 (1) | Cola", schirm);
         }
 
         [Fact]
@@ -162,9 +159,9 @@ namespace JalmeBex.Tests
             geraet.Run("tap zum Mitnehmen");
             geraet.Run("tap Kaffee");
             var schirm = geraet.Run("tap Cola");
-            Assert.Contains("[0] 1 | x  | 6,80 € | Tisch 1 | groß Bier 0,5l", schirm);
-            Assert.Contains("[1] 1 | x  | 2,40 € | Tisch 1 | Kaffee zum Mitnehmen", schirm);
-            Assert.Contains("[2] 1 | x  | 2,80 € | Tisch 1 | Cola", schirm);
+            Assert.Contains("[0] 1 | x  | 6,80 € | Tisch 1 (1) | groß Bier 0,5l", schirm);
+            Assert.Contains("[1] 1 | x  | 2,40 € | Tisch 1 (1) | Kaffee zum Mitnehmen", schirm);
+            Assert.Contains("[2] 1 | x  | 2,80 € | Tisch 1 (1) | Cola", schirm);
         }
 
         [Fact]
@@ -182,7 +179,7 @@ namespace JalmeBex.Tests
             var schirm = geraet.Run("rowtap BeilagenView 3 1");
             Assert.Contains("15,50 €\n1,00 €", schirm);
             Assert.DoesNotContain("(aus)", schirm);
-            Assert.Contains("[0] 1 | x  | 15,50 € | Tisch 1 | Schnitzel", geraet.Run("tap OK"));
+            Assert.Contains("[0] 1 | x  | 15,50 € | Tisch 1 (1) | Schnitzel", geraet.Run("tap OK"));
             schirm = geraet.Run("rowtap ListArtikel 0 2");
             Assert.Contains("[0] mit | Pommes\n  [1] mit | Salat\n  [2] ohne | ohne Sauce\n[OK]", schirm);
         }
@@ -207,7 +204,7 @@ namespace JalmeBex.Tests
             geraet.Run("tap Tagesgericht");
             var schirm = geraet.Run("tap bonieren");
             Assert.Contains("!! Bonieren: Artikel 15 Tagesgericht ist gesperrt!", schirm);
-            Assert.Contains("[0] 1 | x  | 11,90 € | Tisch 1 | Tagesgericht", geraet.Run("answer OK"));
+            Assert.Contains("[0] 1 | x  | 11,90 € | Tisch 1 (1) | Tagesgericht", geraet.Run("answer OK"));
             Assert.DoesNotContain("BON", kasse.Ausgabe);
         }
     }
