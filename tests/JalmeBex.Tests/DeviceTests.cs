@@ -91,7 +91,7 @@ namespace JalmeBex.Tests
             UiThread.Ausfuehren(() => SelbevikDatabase.SetStammDatenServer(new StammServer { IP = "127.0.0.1", Port = kasse.Port.ToString() }));
             geraet.Run("tap Stammdaten");
             geraet.Run("tap Stammdaten übertragen ...");
-            geraet.WaitFor("Alle Stammdaten wurden übertragen.");
+            geraet.WaitFor("Alle Stammdaten wurden übertragen.\n[OK]");
             geraet.Run("tap OK");
             geraet.Run("back");
             foreach (var befehl in new[] { "tap Bediener anmelden", "pick PickerBediener Chef", "type PasswortEntry 1234", "tap OK" })
