@@ -6,6 +6,7 @@ using AndroidHost;
 using JalmeBex;
 using JalmeBex.Daten;
 using JalmeBex.Models;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -32,6 +33,35 @@ namespace JalmeBex.Tests
                 beforeStart(ordner);
             }
             return HostDevice.Start(ordner);
+        }
+
+        /// <summary>
+        /// A device set to the till stand-in, its serial registered by the till's operator, the
+        /// till's master data transferred and the waiter logged in: on MainPage.
+        /// </summary>
+        public static HostDevice StartWithTill(Kasse.KasseServer kasse, string waiter, string password)
+        {
+            var geraet = Start();
+            UiThread.Ausfuehren(() =>
+            {
+                var server = SelbevikDatabase.GetStammDatenServer();
+                server.IP = "127.0.0.1";
+                server.Port = kasse.Port.ToString();
+                SelbevikDatabase.SetStammDatenServer(server);
+                kasse.SeriennummerEintragen(SelbevikDatabase.GetSN_Geraet());
+            });
+            geraet.Run("tap Stammdaten");
+            geraet.Run("tap Stammdaten übertragen ...");
+            Assert.Contains("Alle Stammdaten wurden übertragen.\n[OK]", geraet.WaitFor("Alle Stammdaten wurden übertragen.\n[OK]", 30));
+            geraet.Run("tap OK");
+            geraet.WaitFor("== Stammdaten\n");
+            geraet.Run("back");
+            geraet.WaitFor("== JalmeBex\n");
+            geraet.Run("tap Bediener anmelden");
+            geraet.Run("pick PickerBediener " + waiter);
+            geraet.Run("type PasswortEntry " + password);
+            geraet.Run("tap OK");
+            return geraet;
         }
 
         /// <summary>Stores waiters in the device's local store (before the app starts).</summary>

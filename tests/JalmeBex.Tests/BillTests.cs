@@ -17,8 +17,8 @@ namespace JalmeBex.Tests
 {
     /// <summary>
     /// Bill, payment, sum screen, storno and transfer (jobs 10, 11, 12) against the till stand-in.
-    /// The lines are booked on the till by a second device (raw protocol); the bill page is pushed
-    /// the way the Offen tab's "Rechnung"/"STORNO" button does.
+    /// The lines are booked on the till by a second device (raw protocol); the bill page opens from
+    /// the Offen tab's "Rechnung"/"STORNO" button.
     /// </summary>
     public class BillTests : IDisposable
     {
@@ -29,25 +29,13 @@ namespace JalmeBex.Tests
 
         HostDevice Starten(bool unbarFragen = false)
         {
-            Global.Storno = false;
-            var geraet = AppHarness.Start();
+            var geraet = AppHarness.StartWithTill(kasse, "Chef", "1234");
             UiThread.Ausfuehren(() =>
             {
-                AppHarness.StoreWaiters(new StammKellner { Nummer = 1, Name = "Chef", Bonieren = true, Storno = true, Zimmer = true, Gast = true });
-                var server = SelbevikDatabase.GetStammDatenServer();
-                server.IP = "127.0.0.1";
-                server.Port = kasse.Port.ToString();
-                SelbevikDatabase.SetStammDatenServer(server);
                 var daten = SelbevikDatabase.GetStammDaten();
                 daten.RechnungUnbareSummenNachfragen = unbarFragen;
                 SelbevikDatabase.SetStammDaten(daten);
-                SelbevikDatabase.Connection.Insert(new StammRechnungsDrucker { Nr = 1, Bezeichnung = "Theke" });
-                SelbevikDatabase.Connection.Insert(new StammUnbar { Nr = 3, Bezeichnung = "Gutschein" });
-                SelbevikDatabase.Connection.Insert(new StammArtikel { Nr = 3, ArtText = "Bier 0,5l", ArtDrucker1 = 1 });
             });
-            geraet.Run("tap Bediener anmelden");
-            geraet.Run("pick PickerBediener Chef");
-            geraet.Run("tap OK");
             return geraet;
         }
 
@@ -71,9 +59,12 @@ namespace JalmeBex.Tests
         string Offen() => string.Join(" ", Enumerable.Range(1, int.Parse(Anfrage("V2_TischOffenAnzahl;0;;")))
             .Select(i => string.Join(";", Anfrage($"V2_TischOffen;{i};;").Split(';').Skip(1))));
 
+        /// <summary>The bill (or storno) page of a place, opened by its button in the Offen tab's list.</summary>
         string Rechnung(HostDevice geraet, double tisch, string warten = "[X]\n")
         {
-            UiThread.Ausfuehren(() => { Application.Current.MainPage.Navigation.PushAsync(new RechnungSchreiben(tisch, 1, $"Tisch {tisch}")); });
+            Run(geraet, geraet.Run("show").StartsWith("== JalmeBex\n") ? "tap Bonieren" : "tab Offen");
+            var zeilen = geraet.WaitFor($"({tisch}) |").Split('\n').Where(z => z.StartsWith("  [")).ToList();
+            Run(geraet, $"rowtap OffenListView {zeilen.FindIndex(z => z.Contains($"({tisch}) |"))} 0");
             return geraet.WaitFor(warten);
         }
 
@@ -126,12 +117,14 @@ namespace JalmeBex.Tests
             // the rest, cash: all rows, then the page closes
             Warten(geraet, "tap Rechnung", "== Rechnungssumme 7,10 €");
             Assert.Contains("Bar 7,10 €", Warten(geraet, "tap OK", "[schließen]"));
-            Assert.StartsWith("== JalmeBex", Warten(geraet, "tap schließen", "== JalmeBex"));
+            Assert.Contains("*Offen*", Warten(geraet, "tap schließen", "*Offen*"));
             Assert.Contains("  Bar                                      7,10", kasse.Ausgabe);
             Assert.Equal("", Offen());
 
-            Assert.Contains("!! Rechnung: Keine Daten gefunden [OK]", Rechnung(geraet, 5, "Keine Daten"));
-            Assert.StartsWith("== JalmeBex", Run(geraet, "answer OK"));
+            // a place paid meanwhile (the list not read again yet)
+            UiThread.Ausfuehren(() => { Application.Current.MainPage.Navigation.PushAsync(new RechnungSchreiben(5, 1, "Tisch 5")); });
+            Assert.Contains("!! Rechnung: Keine Daten gefunden [OK]", geraet.WaitFor("Keine Daten"));
+            Assert.Contains("*Offen*", Run(geraet, "answer OK"));
         }
 
         [Fact]
@@ -139,11 +132,11 @@ namespace JalmeBex.Tests
         {
             Bonieren(5, (2, 3, "Bier 0,5l", "4,20"), (1, 5, "Kaffee", "2,90"));
             var geraet = Starten();
-            Global.Storno = true; // the Tools tab's STORNO
+            Run(geraet, "tap Bonieren", "tab Tools", "tap STORNO");
             Assert.Contains("[zurück]\n[STORNO]", Rechnung(geraet, 5));
             Assert.Contains("!! STORNO: Bitte Artikel zum Stornieren auswählen. [OK]", Warten(geraet, "tap STORNO", "!! STORNO"));
             Run(geraet, "answer OK", "rowtap RechnungListView 1 0");
-            Assert.StartsWith("== JalmeBex", Warten(geraet, "tap STORNO", "== JalmeBex"));
+            Assert.Contains("*Offen*", Warten(geraet, "tap STORNO", "*Offen*"));
             Assert.False(Global.Storno);
             Gedruckt("  -1 x Bier 0,5l");
             Assert.Equal("5;1;Tisch 5;7,1;", Offen());
@@ -169,7 +162,7 @@ namespace JalmeBex.Tests
             Run(geraet, "tap Tools");
             Assert.Contains("[0] 1x Bier 0,5l\n  [1] 1x Kaffee", Warten(geraet, "tap Transfer", "== Transfer"));
             Run(geraet, "pick PickerNachWo Zimmer", "type EntryNach 101");
-            Assert.StartsWith("== JalmeBex", Warten(geraet, "tap übertragen", "== JalmeBex"));
+            Assert.Contains("*Offen*", Warten(geraet, "tap übertragen", "*Offen*"));
             Assert.Equal("7;1;Tisch 7;4,2; 101;2;Zimmer 101;7,1;", Offen());
         }
 
@@ -206,7 +199,7 @@ namespace JalmeBex.Tests
             Assert.Contains("Bar 3,80 €\nGutschein 5,50 €\nGutschein 2,00 €", Warten(geraet, "tap Rechnung", "[schließen]"));
             Gedruckt("  Bar                                      3,80");
             Assert.Matches("SUMME +11,30\n.*Gutschein +5,50\n.*Gutschein +2,00\n  Bar", kasse.Ausgabe);
-            Assert.StartsWith("== JalmeBex", Warten(geraet, "tap schließen", "== JalmeBex"));
+            Assert.Contains("*Offen*", Warten(geraet, "tap schließen", "*Offen*"));
         }
     }
 }
