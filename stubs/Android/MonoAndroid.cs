@@ -39,7 +39,6 @@ namespace Android.Content
         public void StartActivity(Intent intent)
         {
             Host.Drucken($"[Paketinstaller] {intent.Action} {intent.Data} ({intent.Type})");
-            Host.PaketInstalliert?.Invoke(intent.Data.Pfad);
         }
     }
 
@@ -161,7 +160,6 @@ namespace Android.OS
     {
         public static Action<string> Ausgabe = Console.WriteLine;
         public static Action ProzessEnde;
-        public static Action<string> PaketInstalliert;
         internal static void Drucken(string text) => Ausgabe?.Invoke(text);
     }
 }

@@ -86,17 +86,7 @@ namespace JalmeBex.Tests
         HostDevice MitStammdatenDerKasse()
         {
             kasse = KasseServer.Start();
-            var geraet = AppHarness.Start();
-            kasse.SeriennummerEintragen(UiThread.Ausfuehren(() => SelbevikDatabase.GetSN_Geraet()));
-            UiThread.Ausfuehren(() => SelbevikDatabase.SetStammDatenServer(new StammServer { IP = "127.0.0.1", Port = kasse.Port.ToString() }));
-            geraet.Run("tap Stammdaten");
-            geraet.Run("tap Stammdaten übertragen ...");
-            geraet.WaitFor("Alle Stammdaten wurden übertragen.\n[OK]");
-            geraet.Run("tap OK");
-            geraet.Run("back");
-            foreach (var befehl in new[] { "tap Bediener anmelden", "pick PickerBediener Chef", "type PasswortEntry 1234", "tap OK" })
-                geraet.Run(befehl);
-            return geraet;
+            return AppHarness.StartWithTill(kasse, "Chef", "1234");
         }
 
         static Label Beschriftung(Element e, string text) => e is Label l && l.Text?.StartsWith(text) == true ? l

@@ -15,23 +15,8 @@ namespace JalmeBex.Tests
         KasseServer kasse = KasseServer.Start();
         public void Dispose() => kasse.Stop();
 
-        /// <summary>The device set to the till, the till's master data transferred, the waiter logged in.</summary>
-        HostDevice Geraet(string bediener = "Anna", string passwort = "")
-        {
-            var geraet = AppHarness.Start();
-            kasse.SeriennummerEintragen(UiThread.Ausfuehren(() => SelbevikDatabase.GetSN_Geraet()));
-            geraet.Run("tap Stammdaten");
-            geraet.Run("tap W-LAN Einstellungen");
-            geraet.Run("type txtIP_Asresse 127.0.0.1");
-            geraet.Run("type txtPort " + kasse.Port);
-            geraet.Run("back");
-            geraet.Run("tap Stammdaten übertragen ...");
-            Assert.Contains("Alle Stammdaten wurden übertragen.\n[OK]", geraet.WaitFor("Alle Stammdaten wurden übertragen.\n[OK]"));
-            geraet.Run("tap OK");
-            geraet.Run("back");
-            Anmelden(geraet, bediener, passwort);
-            return geraet;
-        }
+        /// <summary>The device with the till's master data, the waiter logged in.</summary>
+        HostDevice Geraet(string bediener = "Anna", string passwort = "") => AppHarness.StartWithTill(kasse, bediener, passwort);
 
         static void Anmelden(HostDevice geraet, string bediener, string passwort)
         {
@@ -53,7 +38,8 @@ namespace JalmeBex.Tests
             geraet.Run("tab Offen");
             geraet.Run("tap +");
             geraet.Run("type Suche " + tisch);
-            Assert.Contains(text, geraet.Run("tap OK"));
+            geraet.Run("tap OK");
+            Assert.Contains(text, geraet.WaitFor(text));
             return geraet.Run("tab Bonieren");
         }
 

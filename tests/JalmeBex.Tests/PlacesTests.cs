@@ -23,21 +23,9 @@ namespace JalmeBex.Tests
         /// <summary>Device with the till's master data, the waiter logged in, on the Bonieren page.</summary>
         HostDevice Bonieren(string kellner, string passwort)
         {
-            var geraet = AppHarness.Start();
-            UiThread.Ausfuehren(() =>
-            {
-                var server = SelbevikDatabase.GetStammDatenServer();
-                server.IP = "127.0.0.1";
-                server.Port = kasse.Port.ToString();
-                SelbevikDatabase.SetStammDatenServer(server);
-                kasse.SeriennummerEintragen(SelbevikDatabase.GetSN_Geraet());
-            });
-            geraet.Run("tap Stammdaten");
-            geraet.Run("tap Stammdaten übertragen ...");
-            geraet.WaitFor("[OK]", 30);
-            geraet.Run("tap OK");
-            geraet.Run("back");
-            Anmelden(geraet, kellner, passwort);
+            var geraet = AppHarness.StartWithTill(kasse, kellner, passwort);
+            geraet.Run("tap Bonieren");
+            geraet.WaitFor("]\n[+]");
             return geraet;
         }
 
