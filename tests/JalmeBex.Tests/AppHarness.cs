@@ -102,7 +102,7 @@ namespace JalmeBex.Tests
             VM_BonierenOffen.TischOffenAlle.Clear();
             // the Offen tab's shared view model as a new process creates it; the old one's timer reads no more
             var offen = typeof(JalmeBex.Pages.BonierenTabs.TabOffen).GetField("MeinBinding", BindingFlags.Static | BindingFlags.NonPublic);
-            if (Xamarin.Forms.Device.PlatformServices != null && offen.GetValue(null) is VM_BonierenOffen alt)
+            if (Bildschirm.Anwendung != null && offen.GetValue(null) is VM_BonierenOffen alt)
             {
                 alt.AlleTimerStop = true;
                 offen.SetValue(null, new VM_BonierenOffen());
