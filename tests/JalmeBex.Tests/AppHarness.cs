@@ -24,14 +24,13 @@ namespace JalmeBex.Tests
             string ordner = Path.Combine(Path.GetTempPath(), "jalmebex-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(ordner);
             ResetStatics();
-            if (beforeStart != null)
-            {
-                Environment.SetEnvironmentVariable("HOME", ordner);
-                Directory.CreateDirectory(Path.Combine(ordner, "Documents"));
-                Xamarin.Forms.Forms.Init(null, null);
-                new SelbevikDatabase();
-                beforeStart(ordner);
-            }
+            Environment.SetEnvironmentVariable("HOME", ordner);
+            Directory.CreateDirectory(Path.Combine(ordner, "Documents"));
+            Xamarin.Forms.Forms.Init(null, null);
+            new SelbevikDatabase();
+            // the till setting points at this machine (a closed port until a test sets its till)
+            SelbevikDatabase.SetStammDatenServer(new StammServer { IP = "127.0.0.1", Port = "1" });
+            beforeStart?.Invoke(ordner);
             return HostDevice.Start(ordner);
         }
 
@@ -90,6 +89,8 @@ namespace JalmeBex.Tests
             SelbevikDatabase.Connection = null;
             SetStatic(typeof(SelbevikDatabase), "ConnectionAsync", null);
             Global.GlobKellnerAngemeldet = new StammKellner();
+            // a waiting-screen loop left by a failed test ends
+            SetStatic(typeof(Global).Assembly.GetType("JalmeBex.Funk.FunkStatischeHelfer"), "ZurAntenneHaltenAbgebrochen", true);
             SetStatic(typeof(Global), "_GlobalerRechnungsDrucker", null);
             SetStatic(typeof(Global), "_GlobalerStandardRaum", null);
             Definitionen.GesperrteArtikel.Clear();
@@ -105,7 +106,7 @@ namespace JalmeBex.Tests
             if (Bildschirm.Anwendung != null && offen.GetValue(null) is VM_BonierenOffen alt)
             {
                 alt.AlleTimerStop = true;
-                offen.SetValue(null, new VM_BonierenOffen());
+                offen.SetValue(null, new VM_BonierenOffen { AlleTimerStop = true });
             }
         }
 
