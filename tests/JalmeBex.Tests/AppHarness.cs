@@ -26,6 +26,8 @@ namespace JalmeBex.Tests
             ResetStatics();
             Environment.SetEnvironmentVariable("HOME", ordner);
             Directory.CreateDirectory(Path.Combine(ordner, "Documents"));
+            // the platform services and the app's DependencyService types, as MainActivity has them
+            Xamarin.Forms.DependencyService.Register<JalmeBex.Droid.FileHelper>();
             Xamarin.Forms.Forms.Init(null, null);
             new SelbevikDatabase();
             // the till setting points at this machine (a closed port until a test sets its till)
