@@ -191,11 +191,11 @@ namespace JalmeBex.Tests
             Run(geraet, "tap Tools");
             Warten(geraet, "tap Bezahlung", "== Rechnungssumme 11,30 €");
             Run(geraet, "pick PickerUnbar1 Gutschein", "type EntryUnbar1 5,5", "pick PickerUnbar2 Gutschein", "type EntryUnbar2 x");
-            Assert.Contains("Gutschein\n5,50 €\n[Tools]", Warten(geraet, "tap OK", "[Tools]"));
+            Assert.Contains("Gutschein\n5,50 €\n[Tools]", Warten(geraet, "tap OK", "Gutschein\n5,50 €\n[Tools]"));
             Run(geraet, "tap Tools");
             Warten(geraet, "tap Bezahlung", "== Rechnungssumme");
             Run(geraet, "type EntryUnbar2 2");
-            Warten(geraet, "tap OK", "[Tools]");
+            Warten(geraet, "tap OK", "2,00 €\n[Tools]");
             Assert.Contains("Bar 3,80 €\nGutschein 5,50 €\nGutschein 2,00 €", Warten(geraet, "tap Rechnung", "[schließen]"));
             Gedruckt("  Bar                                      3,80");
             Assert.Matches("SUMME +11,30\n.*Gutschein +5,50\n.*Gutschein +2,00\n  Bar", kasse.Ausgabe);
