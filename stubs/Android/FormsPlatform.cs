@@ -202,10 +202,21 @@ namespace Xamarin.Forms.Platform.Android
             AktuelleSeite.Clear();
             Meldungen.Clear();
             MessagingCenter.Unsubscribe<Page, AlertArguments>(Info, Page.AlertSignalName);
-            MessagingCenter.Subscribe<Page, AlertArguments>(Info, Page.AlertSignalName, (seite, meldung) => Meldungen.Add(meldung));
+            // only this start's pages: an alert of an earlier start's page is not on this screen
+            MessagingCenter.Subscribe<Page, AlertArguments>(Info, Page.AlertSignalName, (seite, meldung) =>
+            {
+                if (Wurzel(seite) is Application app && app != Anwendung) return;
+                Meldungen.Add(meldung);
+            });
             Aktualisieren();
             anwendung.MainPage.SendAppearing();
             Aktualisieren();
+        }
+
+        static Element Wurzel(Element e)
+        {
+            while (e.Parent != null) e = e.Parent;
+            return e;
         }
 
         /// <summary>Portrait to landscape and back.</summary>

@@ -51,17 +51,15 @@ namespace JalmeBex.Tests
                 SelbevikDatabase.SetStammDatenServer(server);
                 kasse.SeriennummerEintragen(SelbevikDatabase.GetSN_Geraet());
             });
-            geraet.Run("tap Stammdaten");
-            geraet.Run("tap Stammdaten übertragen ...");
-            Assert.Contains("Alle Stammdaten wurden übertragen.\n[OK]", geraet.WaitFor("Alle Stammdaten wurden übertragen.\n[OK]", 30));
-            geraet.Run("tap OK");
-            geraet.WaitFor("== Stammdaten\n");
-            geraet.Run("back");
-            geraet.WaitFor("== JalmeBex\n");
-            geraet.Run("tap Bediener anmelden");
+            geraet.RunAndWaitFor("tap Stammdaten", "== Stammdaten\n");
+            const string uebertragen = "Alle Stammdaten wurden übertragen.\n[OK]";
+            Assert.Contains(uebertragen, geraet.RunAndWaitFor("tap Stammdaten übertragen ...", uebertragen, 30));
+            geraet.RunAndWaitFor("tap OK", "== Stammdaten\n");
+            geraet.RunAndWaitFor("back", "== JalmeBex\n");
+            geraet.RunAndWaitFor("tap Bediener anmelden", "PickerBediener");
             geraet.Run("pick PickerBediener " + waiter);
             geraet.Run("type PasswortEntry " + password);
-            geraet.Run("tap OK");
+            Assert.Contains(waiter, geraet.RunAndWaitFor("tap OK", "== JalmeBex\n"));
             return geraet;
         }
 
@@ -73,7 +71,7 @@ namespace JalmeBex.Tests
         }
 
         /// <summary>Polls the screen until it shows the text, or returns the last screen.</summary>
-        public static string WaitFor(this HostDevice device, string text, int seconds = 10)
+        public static string WaitFor(this HostDevice device, string text, int seconds = 20)
         {
             var ende = DateTime.Now.AddSeconds(seconds);
             string schirm = device.Run("show");
@@ -83,6 +81,25 @@ namespace JalmeBex.Tests
                 schirm = device.Run("show");
             }
             return schirm;
+        }
+
+        /// <summary>
+        /// Runs the command, again while it cannot act (what it taps is off or not shown yet, as
+        /// while the app waits for the till), and waits until the screen shows the text.
+        /// </summary>
+        public static string RunAndWaitFor(this HostDevice device, string command, string text, int seconds = 20)
+        {
+            var ende = DateTime.Now.AddSeconds(seconds);
+            while (!device.Run(command).StartsWith("== ") && DateTime.Now < ende)
+                Thread.Sleep(200);
+            return device.WaitFor(text, seconds);
+        }
+
+        /// <summary>Waits until the till has printed the text (its answer comes before its slip).</summary>
+        public static void WaitForPrint(this Kasse.KasseServer kasse, string text)
+        {
+            for (int i = 0; i < 200 && !kasse.Ausgabe.Contains(text); i++) Thread.Sleep(100);
+            Assert.Contains(text, kasse.Ausgabe);
         }
 
         static void ResetStatics()

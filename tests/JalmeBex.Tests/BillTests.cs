@@ -79,14 +79,15 @@ namespace JalmeBex.Tests
         /// <summary>A command whose outcome comes after a till request: waits for the text.</summary>
         string Warten(HostDevice geraet, string befehl, string text)
         {
-            Run(geraet, befehl);
-            return geraet.WaitFor(text);
+            aus.WriteLine("> " + befehl);
+            return geraet.RunAndWaitFor(befehl, text);
         }
 
-        void Gedruckt(string text)
+        /// <summary>The bill page showing the text and free again (its buttons are off during a till request).</summary>
+        static string Bereit(HostDevice geraet, string text)
         {
-            for (int i = 0; i < 100 && !kasse.Ausgabe.Contains(text); i++) Thread.Sleep(100);
-            Assert.Contains(text, kasse.Ausgabe);
+            geraet.WaitFor(text);
+            return geraet.WaitFor("[Tools]\n[Rechnung]");
         }
 
         [Fact]
@@ -101,24 +102,26 @@ namespace JalmeBex.Tests
             Assert.Contains("Summe umgebucht: 4,20 €", Run(geraet, "rowtap RechnungListView 1 0"));
 
             Run(geraet, "tap Tools", "tap Zwischenrechnung");
-            Gedruckt("ZWISCHENRECHNUNG Drucker 1 Theke");
+            kasse.WaitForPrint("ZWISCHENRECHNUNG Drucker 1 Theke");
             Assert.Contains("   1 x Bier 0,5l                           4,20", kasse.Ausgabe);
             Assert.Contains("5;1;Tisch 5;11,3", Offen());
+            Bereit(geraet, "Summe umgebucht: 4,20 €");
 
             // the payment page first: 3,00 of the 4,20 as a voucher
             Warten(geraet, "tap Rechnung", "== Summe umgebucht 4,20 €");
             Assert.Contains("Entry EntryUnbar1: \"4,2\"", Run(geraet, "pick PickerUnbar1 Gutschein"));
             Run(geraet, "type EntryUnbar1 3");
-            Assert.Contains("Bar 1,20 €\nGutschein 3,00 €", Warten(geraet, "tap OK", "[schließen]"));
-            Gedruckt("  Bar                                      1,20");
+            Assert.Contains("Bar 1,20 €\nGutschein 3,00 €", Warten(geraet, "tap OK", "Bar 1,20 €\nGutschein 3,00 €"));
+            kasse.WaitForPrint("  Bar                                      1,20");
             Assert.Matches("Gutschein +3,00", kasse.Ausgabe);
-            Assert.Contains("[1] 0 |  1x | Bier 0,5l | 4,20 €", Warten(geraet, "tap schließen", "Tisch 5 7,10 €"));
+            Run(geraet, "tap schließen");
+            Assert.Contains("[1] 0 |  1x | Bier 0,5l | 4,20 €", Bereit(geraet, "Tisch 5 7,10 €"));
 
             // the rest, cash: all rows, then the page closes
             Warten(geraet, "tap Rechnung", "== Rechnungssumme 7,10 €");
-            Assert.Contains("Bar 7,10 €", Warten(geraet, "tap OK", "[schließen]"));
+            Assert.Contains("Bar 7,10 €", Warten(geraet, "tap OK", "Bar 7,10 €"));
             Assert.Contains("*Offen*", Warten(geraet, "tap schließen", "*Offen*"));
-            Assert.Contains("  Bar                                      7,10", kasse.Ausgabe);
+            kasse.WaitForPrint("  Bar                                      7,10");
             Assert.Equal("", Offen());
 
             // a place paid meanwhile (the list not read again yet)
@@ -132,13 +135,14 @@ namespace JalmeBex.Tests
         {
             Bonieren(5, (2, 3, "Bier 0,5l", "4,20"), (1, 5, "Kaffee", "2,90"));
             var geraet = Starten();
-            Run(geraet, "tap Bonieren", "tab Tools", "tap STORNO");
+            Warten(geraet, "tap Bonieren", "*Offen*");
+            Run(geraet, "tab Tools", "tap STORNO");
             Assert.Contains("[zurück]\n[STORNO]", Rechnung(geraet, 5));
             Assert.Contains("!! STORNO: Bitte Artikel zum Stornieren auswählen. [OK]", Warten(geraet, "tap STORNO", "!! STORNO"));
             Run(geraet, "answer OK", "rowtap RechnungListView 1 0");
             Assert.Contains("*Offen*", Warten(geraet, "tap STORNO", "*Offen*"));
             Assert.False(Global.Storno);
-            Gedruckt("  -1 x Bier 0,5l");
+            kasse.WaitForPrint("  -1 x Bier 0,5l");
             Assert.Equal("5;1;Tisch 5;7,1;", Offen());
         }
 
@@ -149,18 +153,19 @@ namespace JalmeBex.Tests
             var geraet = Starten();
             Rechnung(geraet, 5);
             Run(geraet, "rowtap RechnungListView 1 0", "tap Tools");
-            var schirm = Warten(geraet, "tap Transfer", "== Transfer");
-            Assert.Contains("== Transfer\nTisch 5 (5) 4,20 €\nListe TransferListView:\n  [0] 1x Bier 0,5l\nPicker PickerNachWo: >Tisch< | Zimmer | Gast", schirm);
+            const string transfer = "== Transfer\nTisch 5 (5) 4,20 €\nListe TransferListView:\n  [0] 1x Bier 0,5l\nPicker PickerNachWo: >Tisch< | Zimmer | Gast";
+            Assert.Contains(transfer, Warten(geraet, "tap Transfer", transfer));
             Run(geraet, "type EntryNach 5");
             Assert.Contains("!! Transfer: Transfer auf den gleichen Platz nicht möglich. [OK]", Warten(geraet, "tap übertragen", "!! Transfer"));
             Run(geraet, "answer OK", "type EntryNach 7");
-            Assert.Contains("[1] 0 |  1x | Bier 0,5l | 4,20 €", Warten(geraet, "tap übertragen", "Tisch 5 7,10 €"));
-            Assert.Contains("von Tisch 5 (5) nach Tisch 7 (7)", kasse.Ausgabe);
+            Run(geraet, "tap übertragen");
+            Assert.Contains("[1] 0 |  1x | Bier 0,5l | 4,20 €", Bereit(geraet, "Tisch 5 7,10 €"));
+            kasse.WaitForPrint("von Tisch 5 (5) nach Tisch 7 (7)");
             Assert.Equal("5;1;Tisch 5;7,1; 7;1;Tisch 7;4,2;", Offen());
 
             // nothing selected: everything moves, to a room
             Run(geraet, "tap Tools");
-            Assert.Contains("[0] 1x Bier 0,5l\n  [1] 1x Kaffee", Warten(geraet, "tap Transfer", "== Transfer"));
+            Assert.Contains("[0] 1x Bier 0,5l\n  [1] 1x Kaffee", Warten(geraet, "tap Transfer", "[0] 1x Bier 0,5l\n  [1] 1x Kaffee"));
             Run(geraet, "pick PickerNachWo Zimmer", "type EntryNach 101");
             Assert.Contains("*Offen*", Warten(geraet, "tap übertragen", "*Offen*"));
             Assert.Equal("7;1;Tisch 7;4,2; 101;2;Zimmer 101;7,1;", Offen());
@@ -191,13 +196,15 @@ namespace JalmeBex.Tests
             Run(geraet, "tap Tools");
             Warten(geraet, "tap Bezahlung", "== Rechnungssumme 11,30 €");
             Run(geraet, "pick PickerUnbar1 Gutschein", "type EntryUnbar1 5,5", "pick PickerUnbar2 Gutschein", "type EntryUnbar2 x");
-            Assert.Contains("Gutschein\n5,50 €\n[Tools]", Warten(geraet, "tap OK", "Gutschein\n5,50 €\n[Tools]"));
+            Run(geraet, "tap OK");
+            Assert.Contains("Gutschein\n5,50 €\n[Tools]", Bereit(geraet, "Gutschein\n5,50 €"));
             Run(geraet, "tap Tools");
             Warten(geraet, "tap Bezahlung", "== Rechnungssumme");
             Run(geraet, "type EntryUnbar2 2");
-            Warten(geraet, "tap OK", "2,00 €\n[Tools]");
-            Assert.Contains("Bar 3,80 €\nGutschein 5,50 €\nGutschein 2,00 €", Warten(geraet, "tap Rechnung", "[schließen]"));
-            Gedruckt("  Bar                                      3,80");
+            Run(geraet, "tap OK");
+            Bereit(geraet, "2,00 €\n[Tools]");
+            Assert.Contains("Bar 3,80 €\nGutschein 5,50 €\nGutschein 2,00 €", Warten(geraet, "tap Rechnung", "Bar 3,80 €"));
+            kasse.WaitForPrint("  Bar                                      3,80");
             Assert.Matches("SUMME +11,30\n.*Gutschein +5,50\n.*Gutschein +2,00\n  Bar", kasse.Ausgabe);
             Assert.Contains("*Offen*", Warten(geraet, "tap schließen", "*Offen*"));
         }

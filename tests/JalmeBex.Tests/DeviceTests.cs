@@ -43,7 +43,7 @@ namespace JalmeBex.Tests
 
             geraet.Run("back");
             geraet.Run("back");
-            geraet.Run("tap Bonieren");
+            geraet.RunAndWaitFor("tap Bonieren", "*Offen*");
             Assert.Contains("[Bon &\nRech]", geraet.Run("tab Bonieren"));
             // Tasten 150 % hoch (70 * 1,5), 2 Reihen Haupttasten: 20 Tasten aus Beschriftung und Knopf
             var getraenke = UiThread.Ausfuehren(() => Beschriftung(Bildschirm.Seiten(Bildschirm.Anwendung.MainPage).Last(), "Getränke"));

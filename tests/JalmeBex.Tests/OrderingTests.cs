@@ -28,18 +28,16 @@ namespace JalmeBex.Tests
 
         static void Bonieren(HostDevice geraet)
         {
-            geraet.Run("tap Bonieren");
-            Assert.Contains("*Offen*", geraet.WaitFor("*Offen*"));
+            Assert.Contains("*Offen*", geraet.RunAndWaitFor("tap Bonieren", "*Offen*"));
         }
 
         /// <summary>A table chosen on the Offen tab's "+" page by its number.</summary>
         static string Tisch(HostDevice geraet, double tisch, string text)
         {
             geraet.Run("tab Offen");
-            geraet.Run("tap +");
+            geraet.RunAndWaitFor("tap +", "Entry Suche");
             geraet.Run("type Suche " + tisch);
-            geraet.Run("tap OK");
-            Assert.Contains(text, geraet.WaitFor(text));
+            Assert.Contains(text, geraet.RunAndWaitFor("tap OK", text));
             return geraet.Run("tab Bonieren");
         }
 
@@ -90,8 +88,9 @@ namespace JalmeBex.Tests
                 "  [5] Gang | 2\n" +
                 "  [6] 1 | x  | 2,90 € | Stammtisch (12) | Kaffee\n", schirm);
 
-            geraet.Run("tap bonieren");
-            Assert.Contains("Liste ListArtikel:\n[Close]", geraet.WaitFor("Liste ListArtikel:\n[Close]"));
+            Assert.Contains("Liste ListArtikel:\n[Close]", geraet.RunAndWaitFor("tap bonieren", "Liste ListArtikel:\n[Close]"));
+            kasse.WaitForPrint("1 x Fisch");
+            kasse.WaitForPrint("1 x Kaffee");
             string bon = kasse.Ausgabe.Replace("\r", "");
             Assert.Contains("Stammtisch (12)   Bediener: Chef\n   2 x Cola\n   1 x Wasser\n   1 x Kaffee", bon);
             Assert.Contains("   1 x Schnitzel\n       Pommes\n   1 x Steak medium\n   1 x Fisch", bon);
@@ -119,7 +118,7 @@ namespace JalmeBex.Tests
 
             kasse.Stop();
             Anmelden(geraet, "Clara", "333");
-            Assert.Contains("!! Bonieren: Keine Verbindung zur Kasse.", geraet.Run("tap Bonieren"));
+            Assert.Contains("!! Bonieren: Keine Verbindung zur Kasse.", geraet.RunAndWaitFor("tap Bonieren", "!! Bonieren"));
             Assert.StartsWith("== JalmeBex", geraet.Run("answer OK"));
 
             kasse.Neustart();
@@ -188,7 +187,7 @@ namespace JalmeBex.Tests
             geraet.Run("tap Close");
             geraet.Run("tap Speisen");
             geraet.Run("tap Tagesgericht");
-            var schirm = geraet.Run("tap bonieren");
+            var schirm = geraet.RunAndWaitFor("tap bonieren", "!! Bonieren");
             Assert.Contains("!! Bonieren: Artikel 15 Tagesgericht ist gesperrt!", schirm);
             Assert.Contains("[0] 1 | x  | 11,90 € | Tisch 1 (1) | Tagesgericht", geraet.Run("answer OK"));
             Assert.DoesNotContain("BON", kasse.Ausgabe);

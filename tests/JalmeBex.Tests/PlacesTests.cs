@@ -40,11 +40,7 @@ namespace JalmeBex.Tests
         }
 
         /// <summary>Runs the command and waits until the screen shows the text (page changes run async).</summary>
-        static string Bis(HostDevice geraet, string befehl, string text)
-        {
-            geraet.Run(befehl);
-            return geraet.WaitFor(text);
-        }
+        static string Bis(HostDevice geraet, string befehl, string text) => geraet.RunAndWaitFor(befehl, text);
 
         /// <summary>Another device books one article on a place of the till (Wo 1 table, 2 room, 3 guest).</summary>
         void Buchen(int bediener, double tisch, int wo, int menge = 1)
@@ -69,9 +65,9 @@ namespace JalmeBex.Tests
             Buchen(2, 1, 3);
             var geraet = Bonieren("Chef", "1234");
             Assert.Contains("[0] Tisch 5 |  (5) | 8,40 € | [Rechnung]", Bis(geraet, "tap Tische", "Tisch 5"));
-            Assert.Contains("[0] Zimmer 101 |  (101) | 4,20 €", geraet.Run("tap Zimmer"));
-            Assert.Contains("[0] Familie Huber |  (1) | 4,20 €", geraet.Run("tap Gäste"));
-            geraet.Run("tap Tische");
+            Assert.Contains("[0] Zimmer 101 |  (101) | 4,20 €", Bis(geraet, "tap Zimmer", "[0] Zimmer 101 |  (101) | 4,20 €"));
+            Assert.Contains("[0] Familie Huber |  (1) | 4,20 €", Bis(geraet, "tap Gäste", "[0] Familie Huber |  (1) | 4,20 €"));
+            Bis(geraet, "tap Tische", "[0] Tisch 5");
 
             // neu laden, then the background reading (every 15 s by default)
             Buchen(1, 11, 1);
@@ -94,7 +90,7 @@ namespace JalmeBex.Tests
             Assert.Equal(Color.White, Farbe());
 
             // "+": a number below 1 is refused, a typed number becomes the place to order on
-            Assert.StartsWith("== Tische", geraet.Run("tap +"));
+            Assert.StartsWith("== Tische", Bis(geraet, "tap +", "== Tische"));
             geraet.Run("type Suche 0");
             Assert.StartsWith("== Tische", geraet.Run("tap OK"));
             Assert.Contains("[0] Stammtisch |  (12)\n[neu laden]", geraet.Run("type Suche 12"));
