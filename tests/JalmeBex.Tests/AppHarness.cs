@@ -56,11 +56,17 @@ namespace JalmeBex.Tests
             Assert.Contains(uebertragen, geraet.RunAndWaitFor("tap Stammdaten übertragen ...", uebertragen, 30));
             geraet.RunAndWaitFor("tap OK", "== Stammdaten\n");
             geraet.RunAndWaitFor("back", "== JalmeBex\n");
-            geraet.RunAndWaitFor("tap Bediener anmelden", "PickerBediener");
-            geraet.Run("pick PickerBediener " + waiter);
-            geraet.Run("type PasswortEntry " + password);
-            Assert.Contains(waiter, geraet.RunAndWaitFor("tap OK", "== JalmeBex\n"));
+            geraet.LogIn(waiter, password);
             return geraet;
+        }
+
+        /// <summary>Logs the waiter in on MainPage; back on MainPage.</summary>
+        public static void LogIn(this HostDevice device, string waiter, string password)
+        {
+            device.RunAndWaitFor("tap Bediener anmelden", "PickerBediener");
+            device.Run("pick PickerBediener " + waiter);
+            device.Run("type PasswortEntry " + password);
+            Assert.Contains(waiter, device.RunAndWaitFor("tap OK", "== JalmeBex\n"));
         }
 
         /// <summary>Stores waiters in the device's local store (before the app starts).</summary>

@@ -18,14 +18,6 @@ namespace JalmeBex.Tests
         /// <summary>The device with the till's master data, the waiter logged in.</summary>
         HostDevice Geraet(string bediener = "Anna", string passwort = "") => AppHarness.StartWithTill(kasse, bediener, passwort);
 
-        static void Anmelden(HostDevice geraet, string bediener, string passwort)
-        {
-            geraet.Run("tap Bediener anmelden");
-            geraet.Run("pick PickerBediener " + bediener);
-            geraet.Run("type PasswortEntry " + passwort);
-            geraet.Run("tap OK");
-        }
-
         static void Bonieren(HostDevice geraet)
         {
             Assert.Contains("*Offen*", geraet.RunAndWaitFor("tap Bonieren", "*Offen*"));
@@ -117,7 +109,7 @@ namespace JalmeBex.Tests
             geraet.Run("tap Hauptmenü");
 
             kasse.Stop();
-            Anmelden(geraet, "Clara", "333");
+            geraet.LogIn("Clara", "333");
             Assert.Contains("!! Bonieren: Keine Verbindung zur Kasse.", geraet.RunAndWaitFor("tap Bonieren", "!! Bonieren"));
             Assert.StartsWith("== JalmeBex", geraet.Run("answer OK"));
 

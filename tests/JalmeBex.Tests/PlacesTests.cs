@@ -24,23 +24,11 @@ namespace JalmeBex.Tests
         HostDevice Bonieren(string kellner, string passwort)
         {
             var geraet = AppHarness.StartWithTill(kasse, kellner, passwort);
-            geraet.Run("tap Bonieren");
-            geraet.WaitFor("]\n[+]");
+            geraet.RunAndWaitFor("tap Bonieren", "]\n[+]");
             return geraet;
         }
 
-        static void Anmelden(HostDevice geraet, string kellner, string passwort)
-        {
-            geraet.Run("tap Bediener anmelden");
-            geraet.Run("pick PickerBediener " + kellner);
-            geraet.Run("type PasswortEntry " + passwort);
-            geraet.Run("tap OK");
-            geraet.Run("tap Bonieren");
-            geraet.WaitFor("]\n[+]");
-        }
 
-        /// <summary>Runs the command and waits until the screen shows the text (page changes run async).</summary>
-        static string Bis(HostDevice geraet, string befehl, string text) => geraet.RunAndWaitFor(befehl, text);
 
         /// <summary>Another device books one article on a place of the till (Wo 1 table, 2 room, 3 guest).</summary>
         void Buchen(int bediener, double tisch, int wo, int menge = 1)
@@ -64,14 +52,14 @@ namespace JalmeBex.Tests
             Buchen(2, 101, 2);
             Buchen(2, 1, 3);
             var geraet = Bonieren("Chef", "1234");
-            Assert.Contains("[0] Tisch 5 |  (5) | 8,40 € | [Rechnung]", Bis(geraet, "tap Tische", "Tisch 5"));
-            Assert.Contains("[0] Zimmer 101 |  (101) | 4,20 €", Bis(geraet, "tap Zimmer", "[0] Zimmer 101 |  (101) | 4,20 €"));
-            Assert.Contains("[0] Familie Huber |  (1) | 4,20 €", Bis(geraet, "tap Gäste", "[0] Familie Huber |  (1) | 4,20 €"));
-            Bis(geraet, "tap Tische", "[0] Tisch 5");
+            Assert.Contains("[0] Tisch 5 |  (5) | 8,40 € | [Rechnung]", geraet.RunAndWaitFor("tap Tische", "Tisch 5"));
+            Assert.Contains("[0] Zimmer 101 |  (101) | 4,20 €", geraet.RunAndWaitFor("tap Zimmer", "[0] Zimmer 101 |  (101) | 4,20 €"));
+            Assert.Contains("[0] Familie Huber |  (1) | 4,20 €", geraet.RunAndWaitFor("tap Gäste", "[0] Familie Huber |  (1) | 4,20 €"));
+            geraet.RunAndWaitFor("tap Tische", "[0] Tisch 5");
 
             // neu laden, then the background reading (every 15 s by default)
             Buchen(1, 11, 1);
-            Assert.Contains("Kamin |  (11)", Bis(geraet, "tap neu laden", "Kamin"));
+            Assert.Contains("Kamin |  (11)", geraet.RunAndWaitFor("tap neu laden", "Kamin"));
             Buchen(1, 12, 1);
             Assert.Contains("Stammtisch |  (12)", geraet.WaitFor("Stammtisch", 20));
 
@@ -86,24 +74,24 @@ namespace JalmeBex.Tests
             letzte.SetValue(offen, DateTime.Now.AddSeconds(-130));
             Assert.Equal(Color.FromHex("#EC6B58"), Farbe());
             kasse.Neustart();
-            Bis(geraet, "tap neu laden", "Stammtisch");
+            geraet.RunAndWaitFor("tap neu laden", "Stammtisch");
             Assert.Equal(Color.White, Farbe());
 
             // "+": a number below 1 is refused, a typed number becomes the place to order on
-            Assert.StartsWith("== Tische", Bis(geraet, "tap +", "== Tische"));
+            Assert.StartsWith("== Tische", geraet.RunAndWaitFor("tap +", "== Tische"));
             geraet.Run("type Suche 0");
             Assert.StartsWith("== Tische", geraet.Run("tap OK"));
             Assert.Contains("[0] Stammtisch |  (12)\n[neu laden]", geraet.Run("type Suche 12"));
-            Assert.Contains("*Bonieren*", Bis(geraet, "tap OK", "Stammtisch (12)"));
+            Assert.Contains("*Bonieren*", geraet.RunAndWaitFor("tap OK", "Stammtisch (12)"));
 
             // a room from the list: search filters it, "neu laden" reloads the rooms from the till
-            Bis(geraet, "tab Offen", "]\n[+]");
+            geraet.RunAndWaitFor("tab Offen", "]\n[+]");
             geraet.Run("tap Zimmer");
             UiThread.Ausfuehren(() => SelbevikDatabase.DeleteAll("StammZimmer"));
             Assert.Contains("Liste TGZListView:\n[neu laden]", geraet.Run("tap +"));
             geraet.Run("type Suche suite");
-            Assert.Contains("Liste TGZListView:\n  [0] Suite 201 |  (201)\n[neu laden]", Bis(geraet, "tap neu laden", "Suite 201"));
-            Assert.Contains("*Bonieren*", Bis(geraet, "row TGZListView 0", "*Bonieren*"));
+            Assert.Contains("Liste TGZListView:\n  [0] Suite 201 |  (201)\n[neu laden]", geraet.RunAndWaitFor("tap neu laden", "Suite 201"));
+            Assert.Contains("*Bonieren*", geraet.RunAndWaitFor("row TGZListView 0", "*Bonieren*"));
         }
 
         [Fact]
@@ -116,7 +104,7 @@ namespace JalmeBex.Tests
             geraet.Run("tap Tische");
             geraet.Run("tap +");
             geraet.Run("type Suche 5");
-            Assert.Contains("!! Tischanmeldung: Der Tisch 5 wird bereits von Bediener 4 benutzt!", Bis(geraet, "tap OK", "!!"));
+            Assert.Contains("!! Tischanmeldung: Der Tisch 5 wird bereits von Bediener 4 benutzt!", geraet.RunAndWaitFor("tap OK", "!!"));
             Assert.Contains("*Offen*", geraet.Run("answer nein"));
 
             UiThread.Ausfuehren(() =>
@@ -125,16 +113,17 @@ namespace JalmeBex.Tests
                 stamm.RevierZwag = true;
                 SelbevikDatabase.SetStammDaten(stamm);
             });
-            Assert.Contains("!! Tischanmeldung: Revierzwang [OK]", Bis(geraet, "row OffenListView 0", "!!"));
+            Assert.Contains("!! Tischanmeldung: Revierzwang [OK]", geraet.RunAndWaitFor("row OffenListView 0", "!!"));
             Assert.Contains("*Offen*", geraet.Run("answer OK"));
 
             // Bernd serves tables 1..20 only
             geraet.Run("tab Tools");
             geraet.Run("tap Hauptmenü");
-            Anmelden(geraet, "Bernd", "22");
+            geraet.LogIn("Bernd", "22");
+            geraet.RunAndWaitFor("tap Bonieren", "]\n[+]");
             geraet.Run("tap +");
             geraet.Run("type Suche 21");
-            Assert.Contains("!! Tischanmeldung: Reviergrenzen [OK]", Bis(geraet, "tap OK", "!!"));
+            Assert.Contains("!! Tischanmeldung: Reviergrenzen [OK]", geraet.RunAndWaitFor("tap OK", "!!"));
         }
 
         [Fact]
@@ -146,19 +135,19 @@ namespace JalmeBex.Tests
             var geraet = Bonieren("Bernd", "22");
             Assert.Contains("Picker PickerBewegungsart: >normale Bonierung<\n", geraet.Run("tab Tools"));
             geraet.Run("pick PickerStandardraum Gastraum");
-            var schirm = Bis(geraet, "tab Offen", "[Tischplan schließen]");
+            var schirm = geraet.RunAndWaitFor("tab Offen", "[Tischplan schließen]");
             Assert.Contains("Tisch 1\nTisch 2\nTisch 3\n 4,20 €\nFenster\nFamilie Huber\nZimmer 101\nAnna\nzur Terrasse\n[Rechnung]\n[Tischplan schließen]", schirm);
 
             // Terrasse 1 is Clara's and outside Bernd's tables: greyed with her name, not tappable
             Assert.Contains("Terrasse 1\nClara\nTerrasse 2\nzum Gastraum", geraet.Run("tap zur Terrasse"));
             Assert.Contains("ist nicht aktiv", geraet.Run("tap Terrasse 1"));
             geraet.Run("tap zum Gastraum");
-            Assert.Contains("*Bonieren*", Bis(geraet, "tap Tisch 2", "Tisch 2 (2)"));
+            Assert.Contains("*Bonieren*", geraet.RunAndWaitFor("tap Tisch 2", "Tisch 2 (2)"));
 
-            Bis(geraet, "tab Offen", "[Tischplan schließen]");
+            geraet.RunAndWaitFor("tab Offen", "[Tischplan schließen]");
             geraet.Run("tap Rechnung");
-            Assert.Contains("Liste RechnungListView", Bis(geraet, "tap Tisch 3", "RechnungListView"));
-            Bis(geraet, "back", "[Tischplan schließen]");
+            Assert.Contains("Liste RechnungListView", geraet.RunAndWaitFor("tap Tisch 3", "RechnungListView"));
+            geraet.RunAndWaitFor("back", "[Tischplan schließen]");
             geraet.Run("tap Tischplan schließen");
         }
 
@@ -180,9 +169,9 @@ namespace JalmeBex.Tests
             // STORNO without a place goes to the Offen tab, whose rows then offer STORNO
             geraet.Run("tab Tools");
             geraet.Run("tap STORNO");
-            Assert.Contains("[0] Tisch 5 |  (5) | 4,20 € | [STORNO]", Bis(geraet, "tap Tische", "[STORNO]"));
+            Assert.Contains("[0] Tisch 5 |  (5) | 4,20 € | [STORNO]", geraet.RunAndWaitFor("tap Tische", "[STORNO]"));
             geraet.Run("tab Tools");
-            Assert.Contains("[0] Tisch 5 |  (5) | 4,20 € | [Rechnung]", Bis(geraet, "tap STORNO", "[Rechnung]"));
+            Assert.Contains("[0] Tisch 5 |  (5) | 4,20 € | [Rechnung]", geraet.RunAndWaitFor("tap STORNO", "[Rechnung]"));
 
             geraet.Run("tab Tools");
             geraet.Run("pick PickerRechnungsdrucker Terrasse");
