@@ -152,9 +152,9 @@ namespace JalmeBex.Pages
             foreach (DatenTisch Eintrag in MeinBinding.DatenTischAnzeigen)
             {
                 // Each line's share is its unit price (Preis / Menge) times the picked count, e.g.
-                // Preis 9.00 for Menge 3 with SelMenge 2 adds 6.00. A line with Menge 0 yields an
-                // infinite or NaN share.
-                UmgebuchteSumme += Eintrag.SelMenge * (Eintrag.Preis / Eintrag.Menge);
+                // Preis 9.00 for Menge 3 with SelMenge 2 adds 6.00.
+                if (Eintrag.Menge != 0)
+                    UmgebuchteSumme += Eintrag.SelMenge * (Eintrag.Preis / Eintrag.Menge);
             }
             MeinBinding.RechnungSummeUmgebucht = UmgebuchteSumme;
         }
@@ -230,7 +230,8 @@ namespace JalmeBex.Pages
                     RecSumme += Pos.Preis;
                     // The split total is rebuilt from the SelMenge values that come back with the
                     // reload, not from the picks made on this page.
-                    ZwSumme += Pos.SelMenge * (Pos.Preis/Pos.Menge);
+                    if (Pos.Menge != 0)
+                        ZwSumme += Pos.SelMenge * (Pos.Preis/Pos.Menge);
                 }
                 MeinBinding.RechnungSumme = RecSumme;
                 MeinBinding.RechnungSummeUmgebucht = ZwSumme;
