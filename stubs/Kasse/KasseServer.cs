@@ -480,6 +480,8 @@ namespace Kasse
                 return NAK + $"{PlatzName(vonTisch, vonWo)} ({Text(vonTisch)}) hat keine offenen Artikel.";
             if (vonTisch == nachTisch && vonWo == nachWo)
                 return NAK + "Transfer auf den gleichen Platz nicht möglich.";
+            if (nachTisch < 1)
+                return NAK + "Kein Ziel angegeben.";
 
             List<Zeile> zeilen = Abnehmen(von, Ausgewaehlt(von, sn));
             Auswahl.Remove(sn);
