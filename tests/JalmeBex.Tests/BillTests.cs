@@ -172,6 +172,31 @@ namespace JalmeBex.Tests
         }
 
         [Fact]
+        public void TransferWithNoTargetShowsTheTillsMessageAndThePlaceKeepsItsLines()
+        {
+            Bonieren(5, (1, 5, "Kaffee", "2,90"));
+            var geraet = Starten();
+            Rechnung(geraet, 5);
+            Run(geraet, "tap Tools");
+            Warten(geraet, "tap Transfer", "Entry EntryNach: \"\"");
+            Assert.Contains("!! Transfer: Kein Ziel angegeben. [OK]", Warten(geraet, "tap übertragen", "!! Transfer"));
+            Assert.Equal("5;1;Tisch 5;2,9;", Offen());
+            Assert.DoesNotContain("TRANSFER", kasse.Ausgabe);
+        }
+
+        [Fact]
+        public void AnInfoLineWithoutQuantityAddsNothingToTheSplitSumBeforeAndAfterTheBill()
+        {
+            Bonieren(4, (1, 1, "Cola", "2,80"), (1, 5, "Kaffee", "2,90"), (0, 950, "Gang", "0"));
+            var geraet = Starten();
+            Assert.Contains("[3] 0 |  0x | Gang | 0,00 €", Rechnung(geraet, 4));
+            Assert.Contains("Summe umgebucht: 2,80 €", Run(geraet, "rowtap RechnungListView 1 0"));
+            Assert.Contains("B A R S U M M E\n2,80 €", Warten(geraet, "tap Rechnung", "B A R S U M M E"));
+            Run(geraet, "tap schließen");
+            Assert.DoesNotContain("Summe umgebucht", Bereit(geraet, "Tisch 4 2,90 €"));
+        }
+
+        [Fact]
         public void SelectedQuantitiesStayWithinTheirLineAndGiveTheSplitSumAtTheUnitPrice()
         {
             Bonieren(5, (3, 3, "Bier 0,5l", "4,20"), (2, 5, "Kaffee", "2,90"));
