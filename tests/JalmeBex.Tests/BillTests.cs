@@ -147,7 +147,7 @@ namespace JalmeBex.Tests
         }
 
         [Fact]
-        public void TransferMovesTheSelectedLinesToAnotherTableAndTheRestToARoom()
+        public void TransferRefusedWithoutTargetMovesTheSelectedLinesToAnotherTableAndTheRestToARoom()
         {
             Bonieren(5, (2, 3, "Bier 0,5l", "4,20"), (1, 5, "Kaffee", "2,90"));
             var geraet = Starten();
@@ -155,7 +155,10 @@ namespace JalmeBex.Tests
             Run(geraet, "rowtap RechnungListView 1 0", "tap Tools");
             const string transfer = "== Transfer\nTisch 5 (5) 4,20 €\nListe TransferListView:\n  [0] 1x Bier 0,5l\nPicker PickerNachWo: >Tisch< | Zimmer | Gast";
             Assert.Contains(transfer, Warten(geraet, "tap Transfer", transfer));
-            Run(geraet, "type EntryNach 5");
+            Assert.Contains("!! Transfer: Kein Ziel angegeben. [OK]", Warten(geraet, "tap übertragen", "!! Transfer"));
+            Assert.Equal("5;1;Tisch 5;11,3;", Offen());
+            Assert.DoesNotContain("TRANSFER", kasse.Ausgabe);
+            Run(geraet, "answer OK", "type EntryNach 5");
             Assert.Contains("!! Transfer: Transfer auf den gleichen Platz nicht möglich. [OK]", Warten(geraet, "tap übertragen", "!! Transfer"));
             Run(geraet, "answer OK", "type EntryNach 7");
             Run(geraet, "tap übertragen");
@@ -169,19 +172,6 @@ namespace JalmeBex.Tests
             Run(geraet, "pick PickerNachWo Zimmer", "type EntryNach 101");
             Assert.Contains("*Offen*", Warten(geraet, "tap übertragen", "*Offen*"));
             Assert.Equal("7;1;Tisch 7;4,2; 101;2;Zimmer 101;7,1;", Offen());
-        }
-
-        [Fact]
-        public void TransferWithNoTargetShowsTheTillsMessageAndThePlaceKeepsItsLines()
-        {
-            Bonieren(5, (1, 5, "Kaffee", "2,90"));
-            var geraet = Starten();
-            Rechnung(geraet, 5);
-            Run(geraet, "tap Tools");
-            Warten(geraet, "tap Transfer", "Entry EntryNach: \"\"");
-            Assert.Contains("!! Transfer: Kein Ziel angegeben. [OK]", Warten(geraet, "tap übertragen", "!! Transfer"));
-            Assert.Equal("5;1;Tisch 5;2,9;", Offen());
-            Assert.DoesNotContain("TRANSFER", kasse.Ausgabe);
         }
 
         [Fact]
