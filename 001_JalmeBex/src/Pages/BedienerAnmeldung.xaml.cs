@@ -86,16 +86,6 @@ namespace JalmeBex.Pages
         {
             bool bResult = false;
 
-            try // generelles Passwort
-            {
-                string PW = string.Format("{0:00}{1:00}{2}alvifen", DateTime.Now.Day, DateTime.Now.Month, DateTime.Now.Year.ToString().Substring(2, 2));
-                if (PasswortEntry.Text == PW) return true;
-            }
-			catch (Exception)
-            {
-                bResult = false;
-            }
-
             StammKellner K = (StammKellner)PickerBediener.SelectedItem;
             if (K == null) return false;
             if (K.Passwort != string.Empty)
