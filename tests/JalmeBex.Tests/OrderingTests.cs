@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using AndroidHost;
 using JalmeBex.Daten;
 using JalmeBex.Pages.BonierenTabs;
 using Kasse;
+using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -55,6 +57,10 @@ namespace JalmeBex.Tests
             geraet.Run("row ZubListView 1");
             geraet.Run("tap Fisch (100 g)");
             geraet.Run("type GewichtEntry 2,5");
+            // a page over the weight page and back: the total stays weight times the unit price
+            UiThread.Ausfuehren(() => Application.Current.MainPage.Navigation.PushAsync(new ContentPage()));
+            geraet.Run("back");
+            geraet.Run("type GewichtEntry 2,5");
             geraet.Run("tap OK");
             geraet.Run("tap Diverses");
             geraet.Run("type PreisEntry 3,50");
@@ -79,6 +85,15 @@ namespace JalmeBex.Tests
                 "  [4] 1 | x  | 11,25 € | Stammtisch (12) | Fisch\n" +
                 "  [5] Gang | 2\n" +
                 "  [6] 1 | x  | 2,90 € | Stammtisch (12) | Kaffee\n", schirm);
+
+            // a row's tap zones lie side by side: + on the left, - in the middle, the menu on the right
+            var zonen = UiThread.Ausfuehren(() =>
+            {
+                var zeile = (Grid)((ViewCell)Bildschirm.Seiten(Application.Current.MainPage).Last().FindByName<ListView>("ListArtikel").TemplatedItems[0]).View;
+                zeile.Layout(new Rectangle(0, 0, 400, 60));
+                return ((StackLayout)zeile.Children.Last()).Children.Select(zone => zone.Bounds).ToList();
+            });
+            Assert.True(zonen[0].Right <= zonen[1].Left && zonen[1].Right <= zonen[2].Left && zonen[2].Right == 400, string.Join(" ", zonen));
 
             Assert.Contains("Liste ListArtikel:\n[Close]", geraet.RunAndWaitFor("tap bonieren", "Liste ListArtikel:\n[Close]"));
             kasse.WaitForPrint("1 x Fisch");

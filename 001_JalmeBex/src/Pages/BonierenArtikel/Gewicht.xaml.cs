@@ -25,12 +25,14 @@ namespace JalmeBex.Pages.BonierenArtikel
             base.OnAppearing();
             Klassen.Hardware geraet = new Klassen.Hardware();
             geraet.SetToolbarBackIconIfNeeded(this);
-            // Kept so every total is computed from the unit price; PreisBonieren is overwritten
-            // with the total on leaving.
-            OriginalPreis = Artikel.PreisBonieren;
+            // Kept so every total is computed from the unit price. Only the first appearing takes
+            // it: PreisBonieren is overwritten with the total on leaving, so when the page comes
+            // back it already holds that total.
+            if (SeiteOffen)
+                OriginalPreis = Artikel.PreisBonieren;
             Title = "Gewichtseingabe";
             ArtikelLabel.Text = Artikel.ArtText;
-            ArtikelPreisLabel.Text = string.Format("{0:C}", Artikel.PreisBonieren);
+            ArtikelPreisLabel.Text = string.Format("{0:C}", OriginalPreis);
             GewichtEntry.Text = string.Empty;
             GewichtEntry.Focus();
         }

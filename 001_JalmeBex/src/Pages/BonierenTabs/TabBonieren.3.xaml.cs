@@ -27,7 +27,7 @@ namespace JalmeBex.Pages.BonierenTabs {
 				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
 				StackLayout background = new StackLayout {
-					Orientation = StackOrientation.Vertical,
+					Orientation = StackOrientation.Horizontal,
 					VerticalOptions = LayoutOptions.FillAndExpand
 				};
 				// Spans both columns so the separator strips run the full row width behind the
@@ -173,7 +173,7 @@ namespace JalmeBex.Pages.BonierenTabs {
 				// Transparent and topmost, so it catches taps on the whole row; labels underneath
 				// never get touch input.
 				StackLayout tapPanel = new StackLayout {
-					Orientation = StackOrientation.Vertical,
+					Orientation = StackOrientation.Horizontal,
 					Padding = new Thickness(0d),
 					VerticalOptions = LayoutOptions.FillAndExpand
 				};
