@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
@@ -17,7 +18,7 @@ namespace JalmeBex.Tests
     /// <summary>Open places (Offen tab), choosing a place, the floor plan and the Tools tab.</summary>
     public class PlacesTests : IDisposable
     {
-        readonly KasseServer kasse = KasseServer.Start();
+        KasseServer kasse = KasseServer.Start();
         public void Dispose() => kasse.Stop();
 
         /// <summary>Device with the till's master data, the waiter logged in, on the Bonieren page.</summary>
@@ -148,16 +149,29 @@ namespace JalmeBex.Tests
             geraet.Run("tap Rechnung");
             Assert.Contains("Liste RechnungListView", geraet.RunAndWaitFor("tap Tisch 3", "RechnungListView"));
             geraet.RunAndWaitFor("back", "[Tischplan schließen]");
+
+            // the back key leaves the plan too: it follows the open places no more
+            var plan = UiThread.Ausfuehren(() => Bildschirm.Seiten(Application.Current.MainPage).Last());
+            Assert.Contains("*Offen*", geraet.Run("back"));
+            var folgen = (Delegate)typeof(VM_BonierenOffen).GetField("TischZimmerGastOffenCangedEvent", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Assert.DoesNotContain(plan, folgen?.GetInvocationList().Select(d => d.Target) ?? Enumerable.Empty<object>());
+            geraet.Run("tab Bonieren");
+            geraet.RunAndWaitFor("tab Offen", "[Tischplan schließen]");
             geraet.Run("tap Tischplan schließen");
         }
 
         [Fact]
         public void ToolsTabSetsPriceLevelMovementTypeStornoPrinterRoomAndReturnsToTheMenu()
         {
+            // Chef may switch to the price levels 2 and 3, not to 1
+            kasse.Stop();
+            string datei = Path.Combine(kasse.DatenOrdner, "Stammdaten.txt");
+            File.WriteAllText(datei, File.ReadAllText(datei).Replace("1;Chef;1234;0;1;1;1;1;1;1;1;1;1;0;0;0;1;", "1;Chef;1234;0;1;1;1;1;1;1;1;1;1;0;0;0;0;"));
+            kasse = KasseServer.Start(0, kasse.DatenOrdner);
             Buchen(1, 5, 1);
             var geraet = Bonieren("Chef", "1234");
             geraet.Run("tab Tools");
-            Assert.Contains("Preisebene (P2)", geraet.Run("pick PickerPreisebene 2"));
+            Assert.Contains("Preisebene (P2)", geraet.Run("pick PickerPreisebene Preis 2"));
 
             // a special movement type goes to ordering (no place), which takes price level 2
             var schirm = geraet.Run("pick PickerBewegungsart Personal");
@@ -167,7 +181,7 @@ namespace JalmeBex.Tests
             Assert.Contains("3,00 € | Personal | Cola", geraet.Run("tap Cola"));
 
             // STORNO without a place goes to the Offen tab, whose rows then offer STORNO
-            geraet.Run("tab Tools");
+            Assert.Contains("Preisebene (P2)\nPicker PickerPreisebene: Vorgabe durch Kasse | >Preis 2< | Preis 3", geraet.Run("tab Tools"));
             geraet.Run("tap STORNO");
             Assert.Contains("[0] Tisch 5 |  (5) | 4,20 € | [STORNO]", geraet.RunAndWaitFor("tap Tische", "[STORNO]"));
             geraet.Run("tab Tools");
@@ -182,6 +196,20 @@ namespace JalmeBex.Tests
             Assert.Equal(2, SelbevikDatabase.GetStammDaten().StandardRaumNummer);
             geraet.Run("pick PickerPreisebene 0");
             Assert.StartsWith("== JalmeBex", geraet.Run("tap Hauptmenü"));
+
+            // the till has printer and room Terrasse no more: after the transfer the first of each is taken
+            kasse.Stop();
+            File.WriteAllText(datei, File.ReadAllText(datei).Replace("2;Terrasse;\n", ""));
+            kasse = KasseServer.Start(kasse.Port, kasse.DatenOrdner);
+            geraet.RunAndWaitFor("tap Stammdaten", "== Stammdaten\n");
+            geraet.RunAndWaitFor("tap Stammdaten übertragen ...", "Alle Stammdaten wurden übertragen.", 30);
+            geraet.Run("tap OK");
+            geraet.Run("back");
+            geraet.LogIn("Chef", "1234");
+            geraet.RunAndWaitFor("tap Bonieren", "]\n[+]");
+            schirm = geraet.Run("tab Tools");
+            Assert.Contains("Picker PickerRechnungsdrucker: >Theke<\n", schirm);
+            Assert.Contains("Picker PickerStandardraum: >keinen Tischplan verwenden< | Gastraum\n", schirm);
         }
     }
 }

@@ -80,9 +80,10 @@ namespace JalmeBex.Pages
         }
         protected override void OnDisappearing()
         {
-            // The event subscription is removed only when this page closes itself. Navigating to
-            // another page on top keeps it subscribed, so the plan keeps updating.
-            if (TischPlanSchliessen)
+            // The event subscription is removed when this page closes itself or is taken off the
+            // stack (back key). Navigating to another page on top keeps it subscribed, so the plan
+            // keeps updating.
+            if (TischPlanSchliessen || !Navigation.NavigationStack.Contains(this))
             {
                 VM_BonierenOffen.TischZimmerGastOffenCangedEvent -= TischZimmerGastOffenCangedEvent;
                 base.OnDisappearing();

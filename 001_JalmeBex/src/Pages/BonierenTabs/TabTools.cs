@@ -24,19 +24,19 @@ namespace JalmeBex.Pages.BonierenTabs
 
             // Printer and room are matched by Nr against the new lists so the global reference is
             // the same instance the picker holds; SelectedItem in NeuAnzeigen then finds it. With
-            // no match the global becomes null.
+            // no match (the till no longer has it) the first of the list is taken.
             List<Models.StammRechnungsDrucker> ListeDrucker = SelbevikDatabase.GetItems<Models.StammRechnungsDrucker>().ToList<Models.StammRechnungsDrucker>();
             this.PickerRechnungsdrucker.ItemsSource = ListeDrucker; // Gibt es mehrere Kassen dann in Picker laden
 
             // Lade globalen Drucker
-            Global.GlobalerRechnungsDrucker = ListeDrucker.Where(r => r.Nr == Global.GlobalerRechnungsDrucker.Nr).FirstOrDefault(); // GLOBALER DRUCKER
+            Global.GlobalerRechnungsDrucker = ListeDrucker.Where(r => r.Nr == Global.GlobalerRechnungsDrucker.Nr).FirstOrDefault() ?? ListeDrucker.FirstOrDefault(); // GLOBALER DRUCKER
 
             // Lade die Bereiche für die Asuwahl
             List<Models.StammTischPlanRaum> ListeRaeume = SelbevikDatabase.GetItems<Models.StammTischPlanRaum>().ToList<Models.StammTischPlanRaum>();
             this.PickerStandardraum.ItemsSource = ListeRaeume; // Lade Räume in Picker 
 
             // Lade globalen Räume in Picker
-            Global.GlobalerStandardRaum = ListeRaeume.Where(r => r.Nr == Global.GlobalerStandardRaum.Nr).FirstOrDefault(); // GLOBALER RAUM
+            Global.GlobalerStandardRaum = ListeRaeume.Where(r => r.Nr == Global.GlobalerStandardRaum.Nr).FirstOrDefault() ?? ListeRaeume.FirstOrDefault(); // GLOBALER RAUM
 
             // Lade die Beweungsartan für die Asuwahl
             List<Models.StammBewegungsarten> ListeBewegungsArten = SelbevikDatabase.GetItems<Models.StammBewegungsarten>().ToList<Models.StammBewegungsarten>();
@@ -170,10 +170,9 @@ namespace JalmeBex.Pages.BonierenTabs
             // !!! Preiseben einstellen
             if (Global.GlobalePreisebeneUeberschrieben) // Preisebene überscheiben definiert durch die Bewegungsart ?
             {
-                // The stored level is used back as an index, so it must stay below the number of
-                // price entries added for this waiter, or the picker gets an index out of its
-                // range.
-                this.PickerPreisebene.SelectedIndex = Global.GlobalePreisebene;
+                // The entries skip the levels this waiter may not switch to, so the level's entry
+                // is looked up by its text.
+                this.PickerPreisebene.SelectedIndex = this.PickerPreisebene.Items.IndexOf("Preis " + Global.GlobalePreisebene);
             }
             else
             {
@@ -334,10 +333,10 @@ namespace JalmeBex.Pages.BonierenTabs
             else
             {
                 Global.GlobalePreisebeneUeberschrieben = true;
-                // The selected index is taken as the price level number, relying on the entries
-                // holding their positions as added in the constructor; index 0 is the till default
-                // and never gets here.
-                Global.GlobalePreisebene = this.PickerPreisebene.SelectedIndex; // Neuen übertragen als globale Preisebene übetragen die auch für jeden Artikel gebraucht werden kann
+                // The level number is read from the entry's text ("Preis 3"), as the entries skip
+                // the levels this waiter may not switch to; index 0 is the till default and never
+                // gets here.
+                Global.GlobalePreisebene = int.Parse(this.PickerPreisebene.SelectedItem.ToString().Substring("Preis ".Length)); // Neuen übertragen als globale Preisebene übetragen die auch für jeden Artikel gebraucht werden kann
             }
            
             // Called after each change so the global level falls back as the constructor's call
