@@ -66,7 +66,7 @@ namespace JalmeBex.Tests
             geraet.Run("tap Update laden und installieren");
             for (int i = 0; i < 100 && !geraet.Output.Contains("[Paketinstaller]"); i++)
                 Thread.Sleep(100);
-            Assert.Contains("Fortschritt progVerlauf: 0,05", geraet.Run("show"));
+            Assert.Contains("Fortschritt progVerlauf: 1,00", geraet.Run("show"));
             var apk = Regex.Match(geraet.Output, @"\[Paketinstaller\] android.intent.action.VIEW file://(\S+) \(application/vnd.android.package-archive\)").Groups[1].Value;
             Assert.Equal(3500000, new FileInfo(apk).Length);
             Assert.Contains("GET http://www.update-server.example/Update/eu.alvifen.JalmeBexbonieren.apk -> 200", Stop(neuer));
@@ -76,6 +76,12 @@ namespace JalmeBex.Tests
             geraet.Run("tap Nach Upadte suchen");
             Assert.Contains("Version auf dem Server: 1.13.006", geraet.WaitFor("Version ist aktuell"));
             Stop(gleich);
+
+            geraet.Run("back");
+            var fehlerhaft = UpdateServer("1.x.000");
+            geraet.Run("tap Nach Upadte suchen");
+            Assert.Contains("Die Versionsdatei auf dem Server konnte nicht gelesen werden", geraet.WaitFor("Versionsdatei fehlerhaft"));
+            Stop(fehlerhaft);
 
             geraet.Run("back");
             geraet.Run("tap Nach Upadte suchen");

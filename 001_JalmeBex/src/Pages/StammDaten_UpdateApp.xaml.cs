@@ -16,7 +16,7 @@ namespace JalmeBex.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StammDaten_UpdateApp : ContentPage
     {
-        static WebClient webClient = new WebClient();
+        WebClient webClient = new WebClient();
 
         string URL_VersionInfo_XML = string.Empty;
         bool APK_wird_geladen;
@@ -74,16 +74,29 @@ namespace JalmeBex.Pages
 
             if (DateiGefunden)
             {
-                VersionGelesen = VersionInfoXml.Descendants("Version").Select(Versionitem => new VersionInfo
+                try
                 {
-                    VersionMajor = Convert.ToInt16(Versionitem.Element("VersionMajor").Value),
-                    VersionMinor = Convert.ToInt16(Versionitem.Element("VersionMinor").Value),
-                    VersionBuild = Convert.ToInt16(Versionitem.Element("VersionRevision").Value),
-                    Datum = Versionitem.Element("Datum").Value,
-                    APK_Pfad = Versionitem.Element("APK_Pfad").Value,
-                    InfoText = Versionitem.Element("InfoText").Value
-                }).ToList();
-                URL_APK = new Uri(VersionGelesen[0].APK_Pfad);
+                    VersionGelesen = VersionInfoXml.Descendants("Version").Select(Versionitem => new VersionInfo
+                    {
+                        VersionMajor = Convert.ToInt16(Versionitem.Element("VersionMajor").Value),
+                        VersionMinor = Convert.ToInt16(Versionitem.Element("VersionMinor").Value),
+                        VersionBuild = Convert.ToInt16(Versionitem.Element("VersionRevision").Value),
+                        Datum = Versionitem.Element("Datum").Value,
+                        APK_Pfad = Versionitem.Element("APK_Pfad").Value,
+                        InfoText = Versionitem.Element("InfoText").Value
+                    }).ToList();
+                    URL_APK = new Uri(VersionGelesen[0].APK_Pfad);
+                }
+                catch (Exception ex)
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Title = "Versionsdatei fehlerhaft";
+                        labVersion.Text = "Die Versionsdatei auf dem Server konnte nicht gelesen werden";
+                        labInfo.Text = ex.Message;
+                    });
+                    return;
+                }
 
                 await Task.Delay(1);
                 string VersionNeuTxt = $"{VersionGelesen[0].VersionMajor}.{VersionGelesen[0].VersionMinor:00}.{VersionGelesen[0].VersionBuild:000}";
@@ -140,7 +153,7 @@ namespace JalmeBex.Pages
 
         private void WebClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double Prozent = ((double)e.BytesReceived / (double)70000000) * 100;
+            double Prozent = e.ProgressPercentage;
             Device.BeginInvokeOnMainThread(() => { progVerlauf.Progress = (double)Prozent / 100; });
         }
         private void WebClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
