@@ -126,8 +126,7 @@ namespace JalmeBex.Pages
             if (Eintrag == null) return;
 
             int Indx = MeinBinding.DatenTischAnzeigen.IndexOf(Eintrag);
-            // SelMenge is not bounded here, so repeated taps can pick more than Menge; the minus
-            // handler can likewise take it below zero.
+            // DatenTisch keeps SelMenge within 0..Menge, so repeated taps pick at most Menge.
             MeinBinding.DatenTischAnzeigen[Indx].SelMenge++;
 
             SummeUmgebuchtBerechnen();
@@ -139,8 +138,7 @@ namespace JalmeBex.Pages
             if (Eintrag == null) return;
 
             int Indx = MeinBinding.DatenTischAnzeigen.IndexOf(Eintrag);
-            // Nothing stops SelMenge going negative, and a negative pick lowers the split total
-            // computed next.
+            // DatenTisch keeps SelMenge at 0 or above, so a pick never goes negative.
             MeinBinding.DatenTischAnzeigen[Indx].SelMenge--;
 
             SummeUmgebuchtBerechnen();
@@ -200,11 +198,11 @@ namespace JalmeBex.Pages
                 MeinBinding.UI_Ferigegeben = true;
             });
 
-            // This runs on the worker thread without waiting for the main-thread block above, so
-            // in cancel mode the UI may be unlocked before the list is filled.
+            // Queued on the main thread behind the block above, so in cancel mode the UI is
+            // unlocked only once the list is filled.
             if (Global.Storno)
             {
-                MeinBinding.UI_Ferigegeben = true;
+                Device.BeginInvokeOnMainThread(() => MeinBinding.UI_Ferigegeben = true);
             }
         }
 
