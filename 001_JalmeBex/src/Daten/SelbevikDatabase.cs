@@ -343,8 +343,7 @@ namespace JalmeBex.Daten
 		}
 
 		/// <summary>
-		/// Returns the item's own Id on update but the library's row count on insert, so callers
-		/// get different kinds of values.
+		/// Returns the item's Id, on insert the new one that the library sets on the item.
 		/// </summary>
 		public int SaveItem<T>(T item) where T : FelderInAllenTabellen
 		{
@@ -353,19 +352,27 @@ namespace JalmeBex.Daten
 				Connection.Update(item);
 				return item.Id;
 			}
-			return Connection.Insert(item);
+			Connection.Insert(item);
+			return item.Id;
 		}
 
 		public void SaveItems<T>(IEnumerable<T> items) where T : FelderInAllenTabellen
 		{
-			// One transaction for the batch; an exception in the loop leaves it open, as Commit is
-			// never reached.
+			// One transaction for the batch; an exception in the loop rolls it back.
 			Connection.BeginTransaction();
-			foreach (var item in items)
+			try
 			{
-				SaveItem(item);
+				foreach (var item in items)
+				{
+					SaveItem(item);
+				}
+				Connection.Commit();
 			}
-			Connection.Commit();
+			catch
+			{
+				Connection.Rollback();
+				throw;
+			}
 		}
 
 		public int DeleteItem<T>(T item) where T : FelderInAllenTabellen, new()
@@ -394,13 +401,14 @@ namespace JalmeBex.Daten
 				await ConnectionAsync.UpdateAsync(item);
 				return item.Id;
 			}
-			return await ConnectionAsync.InsertAsync(item);
+			await ConnectionAsync.InsertAsync(item);
+			return item.Id;
 		}
 
 		/// <summary>
-		/// async void: callers cannot await or observe errors, and saves finish after this returns.
+		/// The task ends when every item is saved, or with the first error.
 		/// </summary>
-		public async void SaveItemsAsync<T>(IEnumerable<T> items) where T : FelderInAllenTabellen
+		public async Task SaveItemsAsync<T>(IEnumerable<T> items) where T : FelderInAllenTabellen
 		{
 			foreach (var item in items)
 			{
