@@ -583,8 +583,8 @@ namespace JalmeBex.Funk
 
 
                 // This value is used only as the progress divisor. The loop below asks for indexes
-                // 0 to 21, so progress goes past 1.0, reaching 21 / 11 ≈ 1.9 at the end.
-                AnzahlUebertragen = 11; // immer 11
+                // 0 to 21, so progress reaches 21 / 21 = 1.0 at the end.
+                AnzahlUebertragen = 21; // immer 21
 
                 SelbevikDatabase.DeleteAll("StammSchnellTasten");
 
@@ -1004,7 +1004,7 @@ namespace JalmeBex.Funk
 
                 SelbevikDatabase.DeleteAll("StammUnbar");
 
-                // There are 10 payment slots, but progress divides by 20, so it ends at 0.5.
+                // There are 10 payment slots, so progress divides by 10 and ends at 1.0.
                 for (int i = 1; i <= 10; i++)
                 {
                     Volltext = await AnfrageAnServerAsync("V2_StammUnbar", i, string.Empty, true);
@@ -1013,7 +1013,7 @@ namespace JalmeBex.Funk
 
                     MeinInfoText.InfoText = Einzelteile[1];
 
-                    MeinInfoText.Verlauf = (i / 20d);
+                    MeinInfoText.Verlauf = (i / 10d);
 
                     StammUnbar UnbarTmp = new StammUnbar()
                     {
@@ -1159,6 +1159,7 @@ namespace JalmeBex.Funk
 
                 SelbevikDatabase.DeleteAll("StammTastenHaupt");
                 SelbevikDatabase.DeleteAll("StammTasten");
+                SelbevikDatabase.DeleteAll("StammSchnellTasten");
                 SelbevikDatabase.DeleteAll("StammArtikel");
                 SelbevikDatabase.DeleteAll("StammGaeste");
                 SelbevikDatabase.DeleteAll("StammZimmer");

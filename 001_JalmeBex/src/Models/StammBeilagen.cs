@@ -30,7 +30,7 @@ namespace JalmeBex.Models
                 _Ausgesucht = value;
                 if (_Ausgesucht < 0)
                     _Ausgesucht = 0;
-                if (_Ausgesucht > 3)
+                if (_Ausgesucht > 2)
                     _Ausgesucht = 0;
                 switch (_Ausgesucht)
                 {
