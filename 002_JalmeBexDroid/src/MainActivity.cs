@@ -27,6 +27,8 @@ namespace JalmeBex.Droid
                 try
                 {
                     var r = new Android.Graphics.Rect();
+                    MainActivity.decorview.GetWindowVisibleDisplayFrame(r);
+                    MainActivity.screenheight = MainActivity.decorview.Height;
                     int heightDiff = MainActivity.screenheight - r.Bottom;
 
                     // The flags are reapplied only when heightDiff is at most 15% of screenheight;

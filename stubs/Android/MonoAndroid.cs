@@ -198,6 +198,10 @@ namespace Android.Views
     {
         public StatusBarVisibility SystemUiVisibility { get; set; }
         public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
+        /// <summary>The screen's height: the decor view fills it.</summary>
+        public int Height => (int)Xamarin.Forms.Platform.Android.Bildschirm.Groesse.Height;
+        /// <summary>No soft keyboard on the stand-in: the visible frame is the whole screen.</summary>
+        public void GetWindowVisibleDisplayFrame(Android.Graphics.Rect outRect) { outRect.Bottom = Height; }
     }
 
     public class ViewTreeObserver
