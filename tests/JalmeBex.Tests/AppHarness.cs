@@ -51,13 +51,19 @@ namespace JalmeBex.Tests
                 SelbevikDatabase.SetStammDatenServer(server);
                 kasse.SeriennummerEintragen(SelbevikDatabase.GetSN_Geraet());
             });
-            geraet.RunAndWaitFor("tap Stammdaten", "== Stammdaten\n");
-            const string uebertragen = "Alle Stammdaten wurden übertragen.\n[OK]";
-            Assert.Contains(uebertragen, geraet.RunAndWaitFor("tap Stammdaten übertragen ...", uebertragen, 30));
-            geraet.RunAndWaitFor("tap OK", "== Stammdaten\n");
-            geraet.RunAndWaitFor("back", "== JalmeBex\n");
+            geraet.TransferMasterData();
             geraet.LogIn(waiter, password);
             return geraet;
+        }
+
+        /// <summary>From MainPage: the till's master data transferred ("Stammdaten übertragen"); back on MainPage.</summary>
+        public static void TransferMasterData(this HostDevice device)
+        {
+            device.RunAndWaitFor("tap Stammdaten", "== Stammdaten\n");
+            const string uebertragen = "Alle Stammdaten wurden übertragen.\n[OK]";
+            Assert.Contains(uebertragen, device.RunAndWaitFor("tap Stammdaten übertragen ...", uebertragen, 30));
+            device.RunAndWaitFor("tap OK", "== Stammdaten\n");
+            device.RunAndWaitFor("back", "== JalmeBex\n");
         }
 
         /// <summary>Logs the waiter in on MainPage; back on MainPage.</summary>

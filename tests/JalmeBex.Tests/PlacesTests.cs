@@ -201,10 +201,7 @@ namespace JalmeBex.Tests
             kasse.Stop();
             File.WriteAllText(datei, File.ReadAllText(datei).Replace("2;Terrasse;\n", ""));
             kasse = KasseServer.Start(kasse.Port, kasse.DatenOrdner);
-            geraet.RunAndWaitFor("tap Stammdaten", "== Stammdaten\n");
-            geraet.RunAndWaitFor("tap Stammdaten übertragen ...", "Alle Stammdaten wurden übertragen.", 30);
-            geraet.Run("tap OK");
-            geraet.Run("back");
+            geraet.TransferMasterData();
             geraet.LogIn("Chef", "1234");
             geraet.RunAndWaitFor("tap Bonieren", "]\n[+]");
             schirm = geraet.Run("tab Tools");
