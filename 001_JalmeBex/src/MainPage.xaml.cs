@@ -25,16 +25,16 @@ namespace JalmeBex
             // anlegen, damit die Funk-Einstellungen erreichbar sind.
             if (!SelbevikDatabase.GetStammKellnerAlle().Any())
             {
-                StammKellner TestKellner = new StammKellner();
-                TestKellner.AnzeigeName = "";
-                TestKellner.Name = "abmelden ...";
-                TestKellner.Nummer = -1;
-                TestKellner.Stammdaten = true;
-                TestKellner.StammdatenFunk = true;
-                TestKellner.StammdatenGeraet = false;
-                TestKellner.Bonieren = false;
-                TestKellner.JalmeBexBeenden = false;
-                SelbevikDatabase.SetStammKellner(TestKellner);
+                StammKellner AbmeldeKellner = new StammKellner();
+                AbmeldeKellner.AnzeigeName = "";
+                AbmeldeKellner.Name = "abmelden ...";
+                AbmeldeKellner.Nummer = -1;
+                AbmeldeKellner.Stammdaten = true;
+                AbmeldeKellner.StammdatenFunk = true;
+                AbmeldeKellner.StammdatenGeraet = false;
+                AbmeldeKellner.Bonieren = false;
+                AbmeldeKellner.JalmeBexBeenden = false;
+                SelbevikDatabase.SetStammKellner(AbmeldeKellner);
             }
             Global.GlobKellnerAngemeldet = SelbevikDatabase.GetStammKellner(-1) ?? Global.GlobKellnerAngemeldet;
 

@@ -70,7 +70,7 @@ namespace JalmeBex.Funk
                 {
                     // TimeSpan.Seconds is only the seconds part (0–59), not the total duration, so
                     // the four-second limit only works while the wait stays under a minute.
-                    if (((TimeSpan)(DateTime.Now - StartZeit)).Seconds >= 4)
+                    if ((DateTime.Now - StartZeit).Seconds >= 4)
                     {
                         throw new Exception(string.Format("Verbindung zu {1}:{2} konnte nicht hergestellt werden.{0}Timeout der Verbindung.", Environment.NewLine, ipEndpoint.Address, ipEndpoint.Port));
                     }
@@ -298,7 +298,7 @@ namespace JalmeBex.Funk
                 Antwort = await AnfrageAnServerAsync("V2_Preisebene");
 
                 // The register signals refusal with NAK (char 21) anywhere in the reply.
-                if (Antwort.Contains(((char)21).ToString()) == true)
+                if (Antwort.Contains(NAK.ToString()) == true)
                 {
                     throw new Exception("negative Antwort von Server");
                 }
@@ -349,7 +349,7 @@ namespace JalmeBex.Funk
 
                 // The serial number counts as accepted only if the reply contains ACK (char 6).
                 // Any other reply returns false, while transport errors are rethrown.
-                if (Antwort.Contains(((char)6).ToString()) == true)
+                if (Antwort.Contains(ACK.ToString()) == true)
                 {
                     AntwortISTPositiv = true;
                 }
@@ -404,20 +404,20 @@ namespace JalmeBex.Funk
                 // A pseudo waiter with number -1 stands for "log off". It is inserted first and
                 // becomes the logged-in waiter, so nobody from the old data stays logged in while
                 // the list is rebuilt.
-                StammKellner TestKellner = new StammKellner();
-                TestKellner.AnzeigeName = "";
-                TestKellner.Name = "abmelden ...";
-                TestKellner.Nummer = -1;
-                TestKellner.Stammdaten = true;
-                TestKellner.StammdatenFunk = false;
-                TestKellner.StammdatenGeraet = false;
-                TestKellner.Bonieren = false;
-                TestKellner.JalmeBexBeenden = false;
+                StammKellner AbmeldeKellner = new StammKellner();
+                AbmeldeKellner.AnzeigeName = "";
+                AbmeldeKellner.Name = "abmelden ...";
+                AbmeldeKellner.Nummer = -1;
+                AbmeldeKellner.Stammdaten = true;
+                AbmeldeKellner.StammdatenFunk = false;
+                AbmeldeKellner.StammdatenGeraet = false;
+                AbmeldeKellner.Bonieren = false;
+                AbmeldeKellner.JalmeBexBeenden = false;
 
                 if (AnzahlUebertragen > 0)
                 {
-                    SelbevikDatabase.SetStammKellner(TestKellner);
-                    Global.GlobKellnerAngemeldet = TestKellner;
+                    SelbevikDatabase.SetStammKellner(AbmeldeKellner);
+                    Global.GlobKellnerAngemeldet = AbmeldeKellner;
 
                 }
 
@@ -528,7 +528,7 @@ namespace JalmeBex.Funk
 
                     MeinInfoText.Verlauf = (i / AnzahlUebertragen);
 
-                    StammTastenHaupt HauptasteTmp = new StammTastenHaupt()
+                    StammTastenHaupt HauptTasteTmp = new StammTastenHaupt()
                     {
                         Nummer = i,
                         Sichtbar = Einzelteile[0].Equals("1"),
@@ -537,7 +537,7 @@ namespace JalmeBex.Funk
                         TasteForeColor = int.Parse(Einzelteile[5])
                     };
 
-                    await Datenbank.SetTabelleAsync(HauptasteTmp);
+                    await Datenbank.SetTabelleAsync(HauptTasteTmp);
                 }
 
                 MeinInfoText.InfoTextHeader = "Tasten übertragen ...";
@@ -768,7 +768,7 @@ namespace JalmeBex.Funk
 
                     MeinInfoText.Verlauf = (i / AnzahlUebertragen);
 
-                    StammBeilagenGruppe BeilagrnGruppenTmp = new StammBeilagenGruppe()
+                    StammBeilagenGruppe BeilagenGruppenTmp = new StammBeilagenGruppe()
                     {
                         Nr = int.Parse(Einzelteile[0]),
                         Bezeichnung = Einzelteile[1],
@@ -776,7 +776,7 @@ namespace JalmeBex.Funk
 
                     };
 
-                    await Datenbank.SetTabelleAsync(BeilagrnGruppenTmp);
+                    await Datenbank.SetTabelleAsync(BeilagenGruppenTmp);
                 }
 
                 MeinInfoText.InfoTextHeader = "Beilagen übertragen ...";
@@ -984,7 +984,7 @@ namespace JalmeBex.Funk
                 {
                     Volltext = await AnfrageAnServerAsync("V2_Bewegungsarten", i, string.Empty, true);
 
-                    Einzelteile = Volltext.Split(';');
+                    Einzelteile = Volltext.Split(delimiter);
 
                     MeinInfoText.InfoText = Einzelteile[0] == string.Empty ? "-" : Einzelteile[0];
 
@@ -1009,7 +1009,7 @@ namespace JalmeBex.Funk
                 {
                     Volltext = await AnfrageAnServerAsync("V2_StammUnbar", i, string.Empty, true);
 
-                    Einzelteile = Volltext.Split(';');
+                    Einzelteile = Volltext.Split(delimiter);
 
                     MeinInfoText.InfoText = Einzelteile[1];
 
@@ -1106,7 +1106,7 @@ namespace JalmeBex.Funk
                 // The first request (index 0) only checks whether the register supports
                 // always-open main keys. A NAK leaves the table empty. Index 0 is then asked again
                 // inside the loop for slots 0 to 9.
-                if (!Volltext.Contains(((char)21).ToString()))
+                if (!Volltext.Contains(NAK.ToString()))
                 {
                     for (int i = 0; i <= 9; i++)
                     {
@@ -1145,17 +1145,17 @@ namespace JalmeBex.Funk
                 // error came from. Unlike the one at the start, this log-off waiter has
                 // StammdatenFunk set to true.
                 SelbevikDatabase.DeleteAll("StammKellner");
-                StammKellner TestKellner = new StammKellner();
-                TestKellner.AnzeigeName = "";
-                TestKellner.Name = "abmelden ...";
-                TestKellner.Nummer = -1;
-                TestKellner.Stammdaten = true;
-                TestKellner.StammdatenFunk = true;
-                TestKellner.StammdatenGeraet = false;
-                TestKellner.Bonieren = false;
-                TestKellner.JalmeBexBeenden = false;
+                StammKellner AbmeldeKellner = new StammKellner();
+                AbmeldeKellner.AnzeigeName = "";
+                AbmeldeKellner.Name = "abmelden ...";
+                AbmeldeKellner.Nummer = -1;
+                AbmeldeKellner.Stammdaten = true;
+                AbmeldeKellner.StammdatenFunk = true;
+                AbmeldeKellner.StammdatenGeraet = false;
+                AbmeldeKellner.Bonieren = false;
+                AbmeldeKellner.JalmeBexBeenden = false;
 
-                SelbevikDatabase.SetStammKellner(TestKellner);
+                SelbevikDatabase.SetStammKellner(AbmeldeKellner);
 
                 SelbevikDatabase.DeleteAll("StammTastenHaupt");
                 SelbevikDatabase.DeleteAll("StammTasten");
@@ -1350,7 +1350,7 @@ namespace JalmeBex.Funk
                 Antwort = await AnfrageAnServerAsync("V2_GespArtikelAnzahl");
                 // A NAK to the count request means no articles are blocked, and the list is
                 // cleared.
-                if (!Antwort.Contains(((char)21).ToString()))
+                if (!Antwort.Contains(NAK.ToString()))
                 {
                     AnzahlGesperrteArtikel = double.Parse(Antwort);
                     // The numbers are collected into a local list first. The shared list is
@@ -1391,8 +1391,7 @@ namespace JalmeBex.Funk
             bool FehlerMeldungDurchKasse = false;
             try
             {
-                string SN = "";
-                SN = SelbevikDatabase.GetSN_Geraet();
+                string SN = SelbevikDatabase.GetSN_Geraet();
 
                 string AnfrageKommando = string.Empty;
                 AnfrageKommando = AnfrageKommando + SN + ";";
@@ -1430,7 +1429,7 @@ namespace JalmeBex.Funk
                 string Antwort = await AnfrageAnServerAsync("V2_BonierArtikel", 0, AnfrageKommando, true);
                 // ACK anywhere in the reply counts as success. Anything else is a refusal by the
                 // register, and its text becomes the exception message.
-                if (Antwort.Contains(((char)6).ToString()) == true)
+                if (Antwort.Contains(ACK.ToString()) == true)
                 {
                     //vorher auf ACK prüfung zusätzlich können Rückmeldungen übermittelt werden!
                     return (true);
@@ -1441,7 +1440,7 @@ namespace JalmeBex.Funk
                     // On failure the register's reply carries a NAK (char 21) and uses "|" as a
                     // line separator. Stripping the NAK and turning "|" into line breaks makes the
                     // reply usable directly as the exception message shown to the user.
-                    Antwort = Antwort.Replace(((char)21).ToString(), String.Empty);
+                    Antwort = Antwort.Replace(NAK.ToString(), String.Empty);
                     Antwort = Antwort.Replace("|", "\n");
                     throw new Exception(Antwort);
                 }
@@ -1463,7 +1462,7 @@ namespace JalmeBex.Funk
                 AnfrageKommando = AnfrageKommando + BeilagenZuBonieren.PreisAenderung.ToString() + ";"; //Preis bonieren
 
                 string Antwort = await AnfrageAnServerAsync("V2_BonierBeilagen", 0, AnfrageKommando, true);
-                if (Antwort.Contains(((char)6).ToString()) == true)
+                if (Antwort.Contains(ACK.ToString()) == true)
                 {
                     //vorher auf ACK prüfung zusätzlich können Rückmeldungen übermittelt werden!
                     return (true);
@@ -1487,7 +1486,7 @@ namespace JalmeBex.Funk
                 // This sends the same command and serial number as BoniereBeilagenBefehl, and both
                 // return only whether the register acknowledged.
                 string Antwort = await AnfrageAnServerAsync("V2_BoniereArtikel2", 0, SN, true);
-                if (Antwort.Contains(((char)6).ToString()) == true)
+                if (Antwort.Contains(ACK.ToString()) == true)
                 {
                     return (true);
                 }
@@ -1507,7 +1506,7 @@ namespace JalmeBex.Funk
             {
                 string SN = SelbevikDatabase.GetSN_Geraet();
                 string Antwort = await AnfrageAnServerAsync("V2_BoniereArtikel2", 0, SN, true);
-                if (Antwort.Contains(((char)6).ToString()) == true)
+                if (Antwort.Contains(ACK.ToString()) == true)
                 {
                     return (true);
                 }
@@ -1538,7 +1537,7 @@ namespace JalmeBex.Funk
 
                 Ergebnis = await AnfrageAnServerAsync("V2_ArtikelTisch", 0, AnfrageKommando, true);
 
-                if (Ergebnis.Contains(((char)6).ToString()) == true)
+                if (Ergebnis.Contains(ACK.ToString()) == true)
                 {
                     // A positive reply starts with the ACK character followed by the row count.
                     // Substring(1) drops that one leading character before parsing, so the ACK has
@@ -1612,7 +1611,7 @@ namespace JalmeBex.Funk
                 // a non-zero SelMenge are sent. This way rows left at zero are not billed or moved
                 // from an earlier selection on this device.
                 Ergebnis = await AnfrageAnServerAsync("V2_Rech_SelMenge_NULL", 0, SN_Geraet + ";", true);
-                if (Ergebnis.Contains(((char)6).ToString()) == false)
+                if (Ergebnis.Contains(ACK.ToString()) == false)
                 {
                     throw new Exception(Ergebnis.Substring(1));
                 }
@@ -1624,17 +1623,17 @@ namespace JalmeBex.Funk
 
                 if (Query.Count() != 0)
                 {
-                    foreach (var Query2 in Query)
+                    foreach (var Pos in Query)
                     {
                         AnfrageKommando = string.Empty;
                         // Nummer is the 1-based position the row had in ArtikelZuTischRaussuchen,
                         // so the register matches rows by that index. The list must come from the
                         // last read of the same table, or the positions point at other rows.
-                        AnfrageKommando = AnfrageKommando + Query2.Nummer.ToString() + ";";
-                        AnfrageKommando = AnfrageKommando + Query2.SelMenge.ToString() + ";";
+                        AnfrageKommando = AnfrageKommando + Pos.Nummer.ToString() + ";";
+                        AnfrageKommando = AnfrageKommando + Pos.SelMenge.ToString() + ";";
                         AnfrageKommando = AnfrageKommando + SN_Geraet + ";";
                         Ergebnis = await AnfrageAnServerAsync("V2_Rech_SelMenge", 0, AnfrageKommando, true);
-                        if (Ergebnis.Contains(((char)6).ToString()) == false)
+                        if (Ergebnis.Contains(ACK.ToString()) == false)
                         {
                             throw new Exception(Ergebnis.Substring(1));
                         }
@@ -1685,7 +1684,7 @@ namespace JalmeBex.Funk
                 // connection throws at once instead of repeating the request. Repeating a bill
                 // request could print it twice.
                 Ergebnis = await AnfrageAnServerAsync("V2_RechnungSchreiben", 0, AnfrageKommando, false);
-                if (Ergebnis.Contains(((char)6).ToString()) == false)
+                if (Ergebnis.Contains(ACK.ToString()) == false)
                 {
                     throw new Exception(Ergebnis.Substring(1));
                 }
@@ -1726,7 +1725,7 @@ namespace JalmeBex.Funk
                 // The transfer, like the bill, is sent once without retries, so a duplicate
                 // request cannot move items twice.
                 Ergebnis = await AnfrageAnServerAsync("V2_Transfer", 0, AnfrageKommando, false);
-                if (Ergebnis.Contains(((char)6).ToString()) == false)
+                if (Ergebnis.Contains(ACK.ToString()) == false)
                 {
                     throw new Exception(Ergebnis.Substring(1));
                 }
