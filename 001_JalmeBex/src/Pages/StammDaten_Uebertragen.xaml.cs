@@ -100,14 +100,14 @@ namespace JalmeBex.Pages
                 // The returned version string is converted with the current culture, so the
                 // decimal separator must match the device locale; the threshold compares as a
                 // number, so 3.11 is lower than 3.2.
-                var x_VersionSelbevikKassenAL = Convert.ToDouble(await new Funk.Uebertragen().GetSelbevikVersionALTAsync(true));
-                if (x_VersionSelbevikKassenAL < 3.11)
+                var VersionSelbevikKasse = Convert.ToDouble(await new Funk.Uebertragen().GetSelbevikVersionALTAsync(true));
+                if (VersionSelbevikKasse < Definitionen.MinKassenVersion)
                 {
                     VersionSelbevikTelefonIstOk = false;
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         MeinInfoText.InfoTextHeader = string.Format("Kassenserver Version zu klein");
-                        MeinInfoText.InfoText = string.Format("Sie benötigen mindestens Version {0}.\nBitte führen Sie ein Update durch.", 3.11);
+                        MeinInfoText.InfoText = string.Format("Sie benötigen mindestens Version {0}.\nBitte führen Sie ein Update durch.", Definitionen.MinKassenVersion);
                     });
                 }
                 else
@@ -131,9 +131,9 @@ namespace JalmeBex.Pages
 
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                string x_SN_Geraet = Daten.SelbevikDatabase.GetSN_Geraet();
+                                string SN_Geraet = Daten.SelbevikDatabase.GetSN_Geraet();
                                 MeinInfoText.InfoTextHeader = string.Format("Die Seriennummer des Geräts konnte nicht überprüft werden.");
-                                MeinInfoText.InfoText = "Bitte tragen Sie die folgende Seriennummer in den Stammdaten ein:\n " + x_SN_Geraet;
+                                MeinInfoText.InfoText = "Bitte tragen Sie die folgende Seriennummer in den Stammdaten ein:\n " + SN_Geraet;
                             });
                         }
                         else
