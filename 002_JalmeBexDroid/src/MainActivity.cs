@@ -33,7 +33,7 @@ namespace JalmeBex.Droid
 
                     // The flags are reapplied only when heightDiff is at most 15% of screenheight;
                     // with screenheight 2000 the limit is 300.
-                    if (heightDiff <= (double)MainActivity.screenheight * .15)
+                    if (heightDiff <= MainActivity.screenheight * .15)
                     {
                         SystemUiFlags uiOptions = SystemUiFlags.LayoutStable | SystemUiFlags.LayoutHideNavigation | SystemUiFlags.LayoutFullscreen | SystemUiFlags.HideNavigation | SystemUiFlags.Fullscreen | SystemUiFlags.ImmersiveSticky;
 

@@ -364,13 +364,11 @@ namespace JalmeBex.Pages
                 {
                     foreach (DatenTisch Pos in Artikel)
                     {
-                        StammArtikel Artikelsatz = new StammArtikel();
-
-                        Artikelsatz = SelbevikDatabase.GetStammArtikel(Pos.ArtNr);
+                        StammArtikel Artikelsatz = SelbevikDatabase.GetStammArtikel(Pos.ArtNr);
                         // The cancel is booked as a negative quantity at the line's unit price, so
                         // it offsets the original booking.
                         Artikelsatz.Menge = Pos.SelMenge * -1;
-                        Artikelsatz.PreisBonieren = Pos.Preis / Pos.Menge; ;
+                        Artikelsatz.PreisBonieren = Pos.Preis / Pos.Menge;
                         Artikelsatz.ArtText = Pos.ArtText;
                         Artikelsatz.ArtWG = Pos.ArtWG;
                         Artikelsatz.PreisEbene = Global.GlobalePreisebene;

@@ -154,7 +154,7 @@ namespace JalmeBex.Pages
         private void WebClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             double Prozent = e.ProgressPercentage;
-            Device.BeginInvokeOnMainThread(() => { progVerlauf.Progress = (double)Prozent / 100; });
+            Device.BeginInvokeOnMainThread(() => { progVerlauf.Progress = Prozent / 100; });
         }
         private void WebClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {

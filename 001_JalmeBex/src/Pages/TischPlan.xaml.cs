@@ -34,7 +34,7 @@ namespace JalmeBex.Pages
             if (Global.Storno)
             {
                 RechnungButton.Text = "STORNO";
-                RechnungButton.BackgroundColor = (Color)Application.Current.Resources["Selbevik_Rot"]; ;
+                RechnungButton.BackgroundColor = (Color)Application.Current.Resources["Selbevik_Rot"];
 
             }
             TischZimmerGastOffenAlle = TischZimmerGastOffen;
@@ -105,7 +105,7 @@ namespace JalmeBex.Pages
             else
             {
                 TischplanScaleFactor /= 100;
-            };
+            }
             TischplanScaleFactor /= 12;
 
             // Font scaling uses the raw percentage without the /12 or the below-10 cut-off, so 120
@@ -115,7 +115,6 @@ namespace JalmeBex.Pages
             {
                 FontScaleFactor *= 1.2;
             }
-            ;
             try
             {
                 // The layout is disabled while it is rebuilt so taps cannot reach buttons that are
@@ -152,10 +151,10 @@ namespace JalmeBex.Pages
 
                             LabelForm.FontSize *= FontScaleFactor;
                             AbsoluteLayout.SetLayoutFlags(LabelForm, AbsoluteLayoutFlags.None);
-                            AbsoluteLayout.SetLayoutBounds(LabelForm, new Rectangle((double)Ein.Left * TischplanScaleFactor,
-                                                                                          (double)Ein.Top * TischplanScaleFactor,
-                                                                                          (double)Ein.Width * TischplanScaleFactor,
-                                                                                          (double)Ein.Height * TischplanScaleFactor));
+                            AbsoluteLayout.SetLayoutBounds(LabelForm, new Rectangle(Ein.Left * TischplanScaleFactor,
+                                                                                          Ein.Top * TischplanScaleFactor,
+                                                                                          Ein.Width * TischplanScaleFactor,
+                                                                                          Ein.Height * TischplanScaleFactor));
                             AbsoluteLayoutRaum.Children.Add(LabelForm);
 
                             neueTaste = new Button
@@ -165,10 +164,10 @@ namespace JalmeBex.Pages
                             neueTaste.BackgroundColor = Color.Transparent;
                             neueTaste.Clicked += RaumWechsel_Clicked;
                             AbsoluteLayout.SetLayoutFlags(neueTaste, AbsoluteLayoutFlags.None);
-                            AbsoluteLayout.SetLayoutBounds(neueTaste, new Rectangle((double)Ein.Left * TischplanScaleFactor,
-                                                                                         (double)Ein.Top * TischplanScaleFactor,
-                                                                                         (double)Ein.Width * TischplanScaleFactor,
-                                                                                         (double)Ein.Height * TischplanScaleFactor));
+                            AbsoluteLayout.SetLayoutBounds(neueTaste, new Rectangle(Ein.Left * TischplanScaleFactor,
+                                                                                         Ein.Top * TischplanScaleFactor,
+                                                                                         Ein.Width * TischplanScaleFactor,
+                                                                                         Ein.Height * TischplanScaleFactor));
                             AbsoluteLayoutRaum.Children.Add(neueTaste);
                             neueForm = null;
                             break;
@@ -195,10 +194,10 @@ namespace JalmeBex.Pages
                     {
                         neueForm.BackgroundColor = FarbeVB6toNET(Ein.Farbe);
                         AbsoluteLayout.SetLayoutFlags(neueForm, AbsoluteLayoutFlags.None);
-                        AbsoluteLayout.SetLayoutBounds(neueForm, new Rectangle((double)Ein.Left * TischplanScaleFactor,
-                                                                                      (double)Ein.Top * TischplanScaleFactor,
-                                                                                      (double)Ein.Width * TischplanScaleFactor,
-                                                                                      (double)Ein.Height * TischplanScaleFactor));
+                        AbsoluteLayout.SetLayoutBounds(neueForm, new Rectangle(Ein.Left * TischplanScaleFactor,
+                                                                                      Ein.Top * TischplanScaleFactor,
+                                                                                      Ein.Width * TischplanScaleFactor,
+                                                                                      Ein.Height * TischplanScaleFactor));
                         AbsoluteLayoutRaum.Children.Add(neueForm);
                     }
                 }
@@ -308,17 +307,17 @@ namespace JalmeBex.Pages
                 neuesLabel.TextColor = Color.Gray;
             }
             AbsoluteLayout.SetLayoutFlags(neuesLabel, AbsoluteLayoutFlags.None);
-            AbsoluteLayout.SetLayoutBounds(neuesLabel, new Rectangle((double)Bindung.Left * TischplanScaleFactor,
-                                                                          (double)Bindung.Top * TischplanScaleFactor,
-                                                                          (double)Bindung.Width * TischplanScaleFactor,
-                                                                          (double)Bindung.Height * TischplanScaleFactor));
+            AbsoluteLayout.SetLayoutBounds(neuesLabel, new Rectangle(Bindung.Left * TischplanScaleFactor,
+                                                                          Bindung.Top * TischplanScaleFactor,
+                                                                          Bindung.Width * TischplanScaleFactor,
+                                                                          Bindung.Height * TischplanScaleFactor));
             AbsoluteLayoutRaum.Children.Add(neuesLabel);
 
             AbsoluteLayout.SetLayoutFlags(neueTaste, AbsoluteLayoutFlags.None);
-            AbsoluteLayout.SetLayoutBounds(neueTaste, new Rectangle((double)Bindung.Left * TischplanScaleFactor,
-                                                                         (double)Bindung.Top * TischplanScaleFactor,
-                                                                         (double)Bindung.Width * TischplanScaleFactor,
-                                                                         (double)Bindung.Height * TischplanScaleFactor));
+            AbsoluteLayout.SetLayoutBounds(neueTaste, new Rectangle(Bindung.Left * TischplanScaleFactor,
+                                                                         Bindung.Top * TischplanScaleFactor,
+                                                                         Bindung.Width * TischplanScaleFactor,
+                                                                         Bindung.Height * TischplanScaleFactor));
             AbsoluteLayoutRaum.Children.Add(neueTaste);
 
 

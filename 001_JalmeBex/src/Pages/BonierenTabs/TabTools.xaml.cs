@@ -183,7 +183,7 @@ namespace JalmeBex.Pages.BonierenTabs
             this.LabelPreisebene.Text = $"Preisebene (P{Global.GlobalePreisebene})";
 
             // Setze aktuele SEITE um beim Aufruf vom Harupt MENÜ wieder diese Seite mit dem gespeicherten Bonieren aufzurufen
-            ((Bonieren)this.Parent).LetzteSeite = (ContentPage)this;
+            ((Bonieren)this.Parent).LetzteSeite = this;
         }
 
 
