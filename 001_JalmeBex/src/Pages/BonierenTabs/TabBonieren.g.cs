@@ -72,10 +72,10 @@ namespace JalmeBex.Pages.BonierenTabs
             global::Xamarin.Forms.RowDefinition __valueRowDefinition11 = new global::Xamarin.Forms.RowDefinition();
             global::Xamarin.Forms.ColumnDefinition __valueColumnDefinition1 = new global::Xamarin.Forms.ColumnDefinition();
             global::Xamarin.Forms.ColumnDefinition __valueColumnDefinition2 = new global::Xamarin.Forms.ColumnDefinition();
-            global::Xamarin.Forms.Image __valuectImgSelbevik = new global::Xamarin.Forms.Image();
+            global::Xamarin.Forms.Image __valueimgSelbevik = new global::Xamarin.Forms.Image();
             global::Xamarin.Forms.Label __valuelabHeader = new global::Xamarin.Forms.Label();
             global::Xamarin.Forms.StackLayout __valueHeaderStack = new global::Xamarin.Forms.StackLayout();
-            global::Xamarin.Forms.BoxView __valuectSchnellBonierenHeader = new global::Xamarin.Forms.BoxView();
+            global::Xamarin.Forms.BoxView __valueSchnellTastenHeader = new global::Xamarin.Forms.BoxView();
             global::Xamarin.Forms.Grid __valueGridSchnellTasten = new global::Xamarin.Forms.Grid();
             global::Xamarin.Forms.RowDefinition __valueRowDefinition12 = new global::Xamarin.Forms.RowDefinition();
             global::Xamarin.Forms.RowDefinition __valueRowDefinition13 = new global::Xamarin.Forms.RowDefinition();
@@ -154,15 +154,15 @@ namespace JalmeBex.Pages.BonierenTabs
             nameScope.RegisterName("GridSchnellTasten", __valueGridSchnellTasten);
             if (__valueGridSchnellTasten.StyleId == null)
                 __valueGridSchnellTasten.StyleId = "GridSchnellTasten";
-            nameScope.RegisterName("imgSelbevik", __valuectImgSelbevik);
-            if (__valuectImgSelbevik.StyleId == null)
-                __valuectImgSelbevik.StyleId = "imgSelbevik";
+            nameScope.RegisterName("imgSelbevik", __valueimgSelbevik);
+            if (__valueimgSelbevik.StyleId == null)
+                __valueimgSelbevik.StyleId = "imgSelbevik";
             nameScope.RegisterName("labHeader", __valuelabHeader);
             if (__valuelabHeader.StyleId == null)
                 __valuelabHeader.StyleId = "labHeader";
-            nameScope.RegisterName("SchnellTastenHeader", __valuectSchnellBonierenHeader);
-            if (__valuectSchnellBonierenHeader.StyleId == null)
-                __valuectSchnellBonierenHeader.StyleId = "SchnellTastenHeader";
+            nameScope.RegisterName("SchnellTastenHeader", __valueSchnellTastenHeader);
+            if (__valueSchnellTastenHeader.StyleId == null)
+                __valueSchnellTastenHeader.StyleId = "SchnellTastenHeader";
             nameScope.RegisterName("GridSeite", __valueGridSeite);
             if (__valueGridSeite.StyleId == null)
                 __valueGridSeite.StyleId = "GridSeite";
@@ -214,9 +214,9 @@ namespace JalmeBex.Pages.BonierenTabs
                 __valueBonierenButton.StyleId = "BonierenButton";
             QuerFormat = __valueQuerFormat;
             GridSchnellTasten = __valueGridSchnellTasten;
-            imgSelbevik = __valuectImgSelbevik;
+            imgSelbevik = __valueimgSelbevik;
             labHeader = __valuelabHeader;
-            SchnellTastenHeader = __valuectSchnellBonierenHeader;
+            SchnellTastenHeader = __valueSchnellTastenHeader;
             GridSeite = __valueGridSeite;
             ReiheTastenImmerOffen = __valueRowDefinition12;
             ReiheTasten = __valueRowDefinition13;
@@ -296,12 +296,12 @@ namespace JalmeBex.Pages.BonierenTabs
             __valueHeaderStack.SetValue(global::Xamarin.Forms.Grid.ColumnProperty, 0);
             __valueHeaderStack.SetValue(global::Xamarin.Forms.Grid.ColumnSpanProperty, 2);
             __valueHeaderStack.SetValue(global::Xamarin.Forms.View.MarginProperty, new global::Xamarin.Forms.Thickness(0, 20, 0, 50));
-            __valuectImgSelbevik.SetValue(global::Xamarin.Forms.Image.SourceProperty, new global::Xamarin.Forms.ImageSourceConverter().ConvertFromInvariantString("Selbevik.png"));
-            __valuectImgSelbevik.SetValue(global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.Center);
-            __valuectImgSelbevik.SetValue(global::Xamarin.Forms.VisualElement.WidthRequestProperty, 250.0);
-            __valuectImgSelbevik.SetValue(global::Xamarin.Forms.View.MarginProperty, new global::Xamarin.Forms.Thickness(20, 0, 20, 0));
-            __valueHeaderStack.Children.Add(__valuectImgSelbevik);
-            global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__valuectImgSelbevik, new global::System.Uri("Pages\\BonierenTabs\\TabBonieren.xaml", global::System.UriKind.Relative), 72, 22);
+            __valueimgSelbevik.SetValue(global::Xamarin.Forms.Image.SourceProperty, new global::Xamarin.Forms.ImageSourceConverter().ConvertFromInvariantString("Selbevik.png"));
+            __valueimgSelbevik.SetValue(global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.Center);
+            __valueimgSelbevik.SetValue(global::Xamarin.Forms.VisualElement.WidthRequestProperty, 250.0);
+            __valueimgSelbevik.SetValue(global::Xamarin.Forms.View.MarginProperty, new global::Xamarin.Forms.Thickness(20, 0, 20, 0));
+            __valueHeaderStack.Children.Add(__valueimgSelbevik);
+            global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__valueimgSelbevik, new global::System.Uri("Pages\\BonierenTabs\\TabBonieren.xaml", global::System.UriKind.Relative), 72, 22);
             __valuelabHeader.SetValue(global::Xamarin.Forms.Label.TextProperty, "Selbevik Funkbonieren");
             __valuelabHeader.SetValue(global::Xamarin.Forms.Label.FontAttributesProperty, new global::Xamarin.Forms.FontAttributesConverter().ConvertFromInvariantString("Bold"));
             __valuelabHeader.SetValue(global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.Center);
@@ -309,15 +309,15 @@ namespace JalmeBex.Pages.BonierenTabs
             global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__valuelabHeader, new global::System.Uri("Pages\\BonierenTabs\\TabBonieren.xaml", global::System.UriKind.Relative), 73, 22);
             __valueGridSchnellTasten.Children.Add(__valueHeaderStack);
             global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__valueHeaderStack, new global::System.Uri("Pages\\BonierenTabs\\TabBonieren.xaml", global::System.UriKind.Relative), 71, 18);
-            __valuectSchnellBonierenHeader.SetValue(global::Xamarin.Forms.Grid.RowProperty, 0);
-            __valuectSchnellBonierenHeader.SetValue(global::Xamarin.Forms.Grid.ColumnProperty, 0);
-            __valuectSchnellBonierenHeader.SetValue(global::Xamarin.Forms.Grid.ColumnSpanProperty, 2);
-            __valuectSchnellBonierenHeader.SetValue(global::Xamarin.Forms.View.MarginProperty, new global::Xamarin.Forms.Thickness(0, 0, 0, 5));
-            __valuectSchnellBonierenHeader.SetValue(global::Xamarin.Forms.VisualElement.BackgroundColorProperty, global::Xamarin.Forms.Color.Transparent);
-            __valuectSchnellBonierenHeader.SetValue(global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.FillAndExpand);
-            __valuectSchnellBonierenHeader.SetValue(global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.FillAndExpand);
-            __valueGridSchnellTasten.Children.Add(__valuectSchnellBonierenHeader);
-            global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__valuectSchnellBonierenHeader, new global::System.Uri("Pages\\BonierenTabs\\TabBonieren.xaml", global::System.UriKind.Relative), 75, 18);
+            __valueSchnellTastenHeader.SetValue(global::Xamarin.Forms.Grid.RowProperty, 0);
+            __valueSchnellTastenHeader.SetValue(global::Xamarin.Forms.Grid.ColumnProperty, 0);
+            __valueSchnellTastenHeader.SetValue(global::Xamarin.Forms.Grid.ColumnSpanProperty, 2);
+            __valueSchnellTastenHeader.SetValue(global::Xamarin.Forms.View.MarginProperty, new global::Xamarin.Forms.Thickness(0, 0, 0, 5));
+            __valueSchnellTastenHeader.SetValue(global::Xamarin.Forms.VisualElement.BackgroundColorProperty, global::Xamarin.Forms.Color.Transparent);
+            __valueSchnellTastenHeader.SetValue(global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.FillAndExpand);
+            __valueSchnellTastenHeader.SetValue(global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.FillAndExpand);
+            __valueGridSchnellTasten.Children.Add(__valueSchnellTastenHeader);
+            global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__valueSchnellTastenHeader, new global::System.Uri("Pages\\BonierenTabs\\TabBonieren.xaml", global::System.UriKind.Relative), 75, 18);
             __valueRootGrid.Children.Add(__valueGridSchnellTasten);
             global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__valueGridSchnellTasten, new global::System.Uri("Pages\\BonierenTabs\\TabBonieren.xaml", global::System.UriKind.Relative), 37, 14);
             __valueGridSeite.SetValue(global::Xamarin.Forms.Grid.ColumnProperty, 1);

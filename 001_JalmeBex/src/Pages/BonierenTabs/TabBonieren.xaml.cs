@@ -63,7 +63,7 @@ public partial class TabBonieren : ContentPage
 
         // TASTEN
 
-        bool xtest = false;
+        bool lblIstErforderlich = false;
 
         StammDatenDevice ListStDt = SelbevikDatabase.GetStammDaten();
 
@@ -106,11 +106,11 @@ public partial class TabBonieren : ContentPage
 
         if (DependencyService.Get<Services.IHarwareDevice>().ShowOS().ToUpper().Contains("IOS"))
         {
-            xtest = true;
+            lblIstErforderlich = true;
         }
         // This overrides the platform check above, so the label-under-transparent-button layout is
         // used on every platform and the else branches below never run.
-        xtest = true;
+        lblIstErforderlich = true;
 
         idx = 0;
         // Rows are filled bottom-up from grid row 3, so the row count set in the settings decides
@@ -128,7 +128,7 @@ public partial class TabBonieren : ContentPage
                 // The visible caption and colours sit on a Label and a transparent, text-less
                 // Button is stacked over it in the same cell to take the tap. The Label must be
                 // added first so the Button lies on top.
-                if (xtest)
+                if (lblIstErforderlich)
                 {
                     LBL = new Xamarin.Forms.Label();
                     LBL.HorizontalOptions = LayoutOptions.FillAndExpand;
@@ -173,7 +173,7 @@ public partial class TabBonieren : ContentPage
                 }
                 ART.Clicked += ButtonHaupttaste_Clicked;
 
-                if (xtest)
+                if (lblIstErforderlich)
                 {
                     GridHauptTasten.Children.Add(LBL, buttonreihen, gridreihen);
                 }
@@ -194,10 +194,10 @@ public partial class TabBonieren : ContentPage
         // SCHNELLTASTEN
         GridSchnellTasten.IsVisible = true;
         idx = 0;
-        xtest = true;
-        for (int colSac = 1; colSac <= 11; colSac++)
+        lblIstErforderlich = true;
+        for (int reihe = 1; reihe <= 11; reihe++)
         {
-            for (int colT = 0; colT <= 1; colT++)
+            for (int spalte = 0; spalte <= 1; spalte++)
             {
 
                 // Quick keys are looked up by Nummer equal to the running slot index, 22 slots in
@@ -224,7 +224,7 @@ public partial class TabBonieren : ContentPage
                             }
                         }
 
-                        if (xtest)
+                        if (lblIstErforderlich)
                         {
                             LBL = new Xamarin.Forms.Label();
                             LBL.HorizontalOptions = LayoutOptions.FillAndExpand;
@@ -261,9 +261,9 @@ public partial class TabBonieren : ContentPage
                             ART.IsEnabled = !Taste.Bonsperre;
                         }
 
-                        if (xtest)
+                        if (lblIstErforderlich)
                         {
-                            GridSchnellTasten.Children.Add(LBL, colT, colSac);
+                            GridSchnellTasten.Children.Add(LBL, spalte, reihe);
                             // Label and Button get the same spans so the transparent tap area
                             // covers the whole coloured key.
                             if (Taste.Breite != 1)
@@ -276,7 +276,7 @@ public partial class TabBonieren : ContentPage
                             }
                         }
 
-                        GridSchnellTasten.Children.Add(ART, colT, colSac);
+                        GridSchnellTasten.Children.Add(ART, spalte, reihe);
                         ART.Clicked += ButtonSchellTaste_Clicked;
                         if (Taste.Breite != 1)
                         {
@@ -364,8 +364,7 @@ public partial class TabBonieren : ContentPage
                 // Each main key row is taken as 75 units tall and scaled by the user factor. For
                 // example, 4 rows at 0.8 gives 240. This runs only on the first appearance, and
                 // only when the factor differs from 1.
-                double neuemagisch = (75 * HauptTasenReihenAnzeigen) * AlleTastenHoeheBenutzerFaktor;
-                ReiheTasten.Height = neuemagisch;
+                ReiheTasten.Height = (75 * HauptTasenReihenAnzeigen) * AlleTastenHoeheBenutzerFaktor;
                 await ScrollHauptTasten.ScrollToAsync(ButtomHauptTaste, ScrollToPosition.Start, false);
                 ScrollHauptTasten.Orientation = ScrollOrientation.Horizontal;
             }
