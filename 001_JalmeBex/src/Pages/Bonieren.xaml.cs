@@ -10,9 +10,6 @@ namespace JalmeBex.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Bonieren : TabbedPage
     {
-        /// <summary>
-        /// Is never read or written in the code shown here.
-        /// </summary>
         public Page LetzteSeite;
 
         public bool TischPlanGeladen = false;
