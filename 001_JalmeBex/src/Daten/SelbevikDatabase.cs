@@ -329,7 +329,7 @@ namespace JalmeBex.Daten
 		}
 
 		#region Methods
-		public T GetItem1<T>(int id) where T : FelderInAllenTabellen, new()
+		public T GetItem<T>(int id) where T : FelderInAllenTabellen, new()
 		{
 			return Connection.Table<T>()
 			  .Where(i => i.Id == id)

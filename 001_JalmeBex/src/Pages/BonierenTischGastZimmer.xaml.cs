@@ -83,15 +83,15 @@ namespace JalmeBex.Pages
                 MeinBinding.TischAngemeldet = 0;
                 Navigation.PopAsync();
                 }
-            double WertTyp = 0;
-            if (double.TryParse(Suche.Text, out WertTyp))
+            double Nummer = 0;
+            if (double.TryParse(Suche.Text, out Nummer))
                 {
                 // Numbers below 1 are rejected: the choice is reset to 0 and the page stays open
                 // for new input.
-                if (WertTyp >= 1)
+                if (Nummer >= 1)
                     {
-                    MeinBinding.TextAngemeldet = Definitionen.WoText(WertTyp, MeinTischGastZimmer);
-                    MeinBinding.TischAngemeldet = WertTyp;
+                    MeinBinding.TextAngemeldet = Definitionen.WoText(Nummer, MeinTischGastZimmer);
+                    MeinBinding.TischAngemeldet = Nummer;
                     Navigation.PopAsync();
                     }
                 else

@@ -280,16 +280,16 @@ namespace JalmeBex.Pages
                 if (SelbevikDatabase.GetStammDaten().RechnungUnbareSummenNachfragen == true)
                 {
                     // Unbare Beträge festhalten
-                    RechnungBezahlung Bezahung = new RechnungBezahlung();
-                    await Navigation.PushAsync(Bezahung, true);
+                    RechnungBezahlung Bezahlung = new RechnungBezahlung();
+                    await Navigation.PushAsync(Bezahlung, true);
 
                     // warten bis zurückgekehrt
-                    while (Bezahung.SeiteOffen == true)
+                    while (Bezahlung.SeiteOffen == true)
                     {
                         await Task.Delay(100);
                     }
-                    Bezahung.BindingContext = null;
-                    Bezahung = null;
+                    Bezahlung.BindingContext = null;
+                    Bezahlung = null;
                 }
 
                 try
@@ -417,15 +417,15 @@ namespace JalmeBex.Pages
         private async void BezahlungButtonClicked(object sender, EventArgs e)
         {
             // Unbare Beträge festhalten
-            RechnungBezahlung Bezahung = new RechnungBezahlung();
-            await Navigation.PushAsync(Bezahung, true);
+            RechnungBezahlung Bezahlung = new RechnungBezahlung();
+            await Navigation.PushAsync(Bezahlung, true);
 
             // warten bis zurückgekehrt
-            while (Bezahung.SeiteOffen == true)
+            while (Bezahlung.SeiteOffen == true)
             {
                 await Task.Delay(100);
             }
-            Bezahung.BindingContext = null;
+            Bezahlung.BindingContext = null;
 
             MeinBinding.ToolsVisible = false;
         }

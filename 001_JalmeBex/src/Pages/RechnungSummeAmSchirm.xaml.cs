@@ -10,7 +10,7 @@ namespace JalmeBex.Pages
     {
         public bool SeiteOffen = true;
 
-        public RechnungSummeAmSchirm(double Summe, double DetUnbarBetrag1, double DetUnbarBetrag2, string DetUnbarBetrag1Text, string DetUnbarBetrag2Text)
+        public RechnungSummeAmSchirm(double Summe, double DetUnbarBetrag1, double DetUnbarBetrag2, string DetUnbarText1, string DetUnbarText2)
         {
             InitializeComponent();
 
@@ -29,10 +29,10 @@ namespace JalmeBex.Pages
             // A zero part keeps its labels hidden, as set in XAML.
             if (DetUnbarBetrag1 != 0)
             {
-                labUnbarSumme1.Text = string.Format("{0} {1:C}", DetUnbarBetrag1Text, DetUnbarBetrag1);
+                labUnbarSumme1.Text = string.Format("{0} {1:C}", DetUnbarText1, DetUnbarBetrag1);
                 labUnbarSumme1.IsVisible = true;
 
-                labUnbarSumme1Kunde.Text = string.Format("{0} {1:C}", DetUnbarBetrag1Text, DetUnbarBetrag1);
+                labUnbarSumme1Kunde.Text = string.Format("{0} {1:C}", DetUnbarText1, DetUnbarBetrag1);
                 labUnbarSumme1Kunde.IsVisible = true;
 
                 labBarSummeKunde.Margin = new Thickness(0, 0, 0, 20);
@@ -40,10 +40,10 @@ namespace JalmeBex.Pages
 
             if (DetUnbarBetrag2 != 0)
             {
-                labUnbarSumme2.Text = string.Format("{0} {1:C}", DetUnbarBetrag2Text, DetUnbarBetrag2);
+                labUnbarSumme2.Text = string.Format("{0} {1:C}", DetUnbarText2, DetUnbarBetrag2);
                 labUnbarSumme2.IsVisible = true;
 
-                labUnbarSumme2Kunde.Text = string.Format("{0} {1:C}", DetUnbarBetrag2Text, DetUnbarBetrag2);
+                labUnbarSumme2Kunde.Text = string.Format("{0} {1:C}", DetUnbarText2, DetUnbarBetrag2);
                 labUnbarSumme2Kunde.IsVisible = true;
 
                 labBarSummeKunde.Margin = new Thickness(0, 0, 0, 20);

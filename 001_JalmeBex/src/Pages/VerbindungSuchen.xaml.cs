@@ -31,7 +31,7 @@ namespace JalmeBex.Pages
 
             Device.BeginInvokeOnMainThread(async () =>
             {
-                await AnmiationStartenAsync();
+                await AnimationStartenAsync();
             });
         }
 
@@ -46,7 +46,7 @@ namespace JalmeBex.Pages
 
         #region Buttons
 
-        private async Task<bool> AnmiationStartenAsync()
+        private async Task<bool> AnimationStartenAsync()
         {
             try
             {
