@@ -16,7 +16,7 @@ using Xunit.Abstractions;
 namespace JalmeBex.Tests
 {
     /// <summary>
-    /// Bill, payment, sum screen, storno and transfer (jobs 10, 11, 12) against the till stand-in.
+    /// Bill, payment, sum screen, storno and transfer against the till stand-in.
     /// The lines are booked on the till by a second device (raw protocol); the bill page opens from
     /// the Offen tab's "Rechnung"/"STORNO" button.
     /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace JalmeBex.Tests
 {
-    /// <summary>Ordering (job 6) and the rules it rests on, against the till stand-in and its master data.</summary>
+    /// <summary>Ordering and the rules it rests on, against the till stand-in and its master data.</summary>
     public class OrderingTests : IDisposable
     {
         KasseServer kasse = KasseServer.Start();
