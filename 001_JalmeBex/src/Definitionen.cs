@@ -19,7 +19,7 @@ namespace JalmeBex
         /// Minor and build are zero-padded, so version "1.13.006" prints as "1.13.006" rather than
         /// "1.13.6".
         /// </summary>
-        public static string VersionVersionAktuellTxt = string.Format("{0}.{1:00}.{2:000}", VersionAktuell.Major, VersionAktuell.Minor, VersionAktuell.Build);
+        public static string VersionAktuellTxt = string.Format("{0}.{1:00}.{2:000}", VersionAktuell.Major, VersionAktuell.Minor, VersionAktuell.Build);
         public const double MinKassenVersion = 3.11;
         public const double MinKassenErlaubteVersion = 4.000;
         public static List<Int32> GesperrteArtikel = new List<int>();

@@ -38,7 +38,7 @@ namespace JalmeBex
             }
             Global.GlobKellnerAngemeldet = SelbevikDatabase.GetStammKellner(-1) ?? Global.GlobKellnerAngemeldet;
 
-            labVersion.Text = Definitionen.VersionVersionAktuellTxt;
+            labVersion.Text = Definitionen.VersionAktuellTxt;
         }
 
         protected override void OnAppearing()

@@ -118,7 +118,7 @@ namespace JalmeBex.Pages
                         Title = "Version ist aktuell";
                         labVersion.Text = "Ihre Version von Selbevik Funkbonieren ist aktuell.";
                         labInfo.Text = $"Version auf dem Server: {VersionNeuTxt}\n" +
-                                       $"Ihre Version: {Definitionen.VersionVersionAktuellTxt}\n";
+                                       $"Ihre Version: {Definitionen.VersionAktuellTxt}\n";
                         btnUpdate.IsVisible = false;
                     }
                 });
