@@ -213,8 +213,8 @@ public partial class TabBonieren : ContentPage
                         // empty, the Bonsperre value from the database is kept unchanged.
                         if (Definitionen.GesperrteArtikel.Count > 0)
                         {
-                            int itsart = Definitionen.GesperrteArtikel.Where(i => i == Taste.ArtNr).FirstOrDefault();
-                            if (itsart != 0)
+                            int gesperrteArtNr = Definitionen.GesperrteArtikel.Where(i => i == Taste.ArtNr).FirstOrDefault();
+                            if (gesperrteArtNr != 0)
                             {
                                 Taste.Bonsperre = true;
                             }
@@ -476,8 +476,8 @@ public partial class TabBonieren : ContentPage
             // built. A key found locked is disabled and the tap is dropped.
             if (Definitionen.GesperrteArtikel.Count > 0)
             {
-                int itsart = Definitionen.GesperrteArtikel.Where(i => i == ArtikelSchnellTaste.ArtNr).FirstOrDefault();
-                if (itsart != 0)
+                int gesperrteArtNr = Definitionen.GesperrteArtikel.Where(i => i == ArtikelSchnellTaste.ArtNr).FirstOrDefault();
+                if (gesperrteArtNr != 0)
                 {
                     Taste.IsEnabled = false;
                     return;
